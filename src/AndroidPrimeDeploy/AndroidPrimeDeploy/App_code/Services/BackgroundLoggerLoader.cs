@@ -1,0 +1,48 @@
+using Android.App;
+using Android.Content;
+using Android.OS;
+using System;
+using System.Threading;
+
+namespace AndroidPrimeDeploy.Services
+{
+    [Service()]
+    public class BackgroundLoggerLoader : Android.App.Service
+    {
+        Thread backgroundThread;
+
+        public override void OnCreate()
+        {
+            base.OnCreate();
+        }
+
+        public override IBinder OnBind(Intent intent)
+        {
+            return null;
+        }
+
+        public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
+        {
+            backgroundThread = new Thread(LoadUnassingedLoggers);
+            backgroundThread.Start();
+            return StartCommandResult.Sticky;
+        }
+
+        public override void OnDestroy()
+        {
+            backgroundThread.Interrupt();
+            base.OnDestroy();
+        }
+
+        private void LoadUnassingedLoggers()
+        {
+            var sharedPreferences = this.GetSharedPreferences("PrimeDeploy", 0);
+            var technicianIDString = sharedPreferences.GetString("TechnicianID", "");
+
+            UnassignedLoggerManager.GetInstance().LoadUnassignedloggers(Guid.Parse(technicianIDString));
+
+            Intent intent = new Intent("AndroidPrimeDeploy.LoadedLoggers");
+            this.SendBroadcast(intent);
+        }
+    }
+}

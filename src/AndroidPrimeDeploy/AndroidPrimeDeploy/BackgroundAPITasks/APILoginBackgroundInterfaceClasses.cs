@@ -1,0 +1,10 @@
+namespace AndroidPrimeDeploy.BackgroundAPITasks
+{
+
+    public enum LoginResult
+    {
+        OK,
+        NoWIFI,
+        InvalidLogin
+    }
+}

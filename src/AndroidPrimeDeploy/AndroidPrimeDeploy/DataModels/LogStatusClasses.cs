@@ -1,0 +1,11 @@
+namespace AndroidPrimeDeploy.DataModels
+{
+    public enum Iconcolor
+	{
+		Black,
+		Green,
+		Orange,
+		Red,
+		Gray
+	}
+}

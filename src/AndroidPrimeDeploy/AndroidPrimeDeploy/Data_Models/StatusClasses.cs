@@ -1,0 +1,9 @@
+namespace AndroidPrimeDeploy.Data_Models
+{
+    public enum DMAStatus
+    {
+        None,
+        Active,
+        Recovery
+    }
+}

@@ -1,0 +1,47 @@
+using Android.App;
+using Android.OS;
+using AndroidPrimeDeploy.Resources;
+using AndroidPrimeDeploy.Services;
+using AndroidPrimeDeploy.ScreenActivities;
+using AndroidPrimeDeploy.SQLiteClasses;
+
+namespace AndroidPrimeDeploy.BackgroundAPITasks
+{
+    public class LoadSurveysTask : AsyncTask<Java.Lang.Void, int, bool>
+    {
+        private DMAListActvity m_activity = null;
+        private Dialog m_ProgressDialog;
+
+        public LoadSurveysTask(DMAListActvity activity)
+        {
+            m_activity = activity;
+        }
+
+        protected override void OnPreExecute()
+        {
+            base.OnPreExecute();
+            m_ProgressDialog = new Dialog(m_activity);
+            m_ProgressDialog.SetContentView(Resource.Layout.custom_dialog_progress);
+            m_ProgressDialog.SetTitle("Downloading Surveys");
+            m_ProgressDialog.Show();
+        }
+
+        protected override void OnPostExecute(bool result)
+        {
+            base.OnPostExecute(result);
+            m_activity.LoadDMAListView(result);
+            m_ProgressDialog.Dismiss();
+
+        }
+
+        protected override bool RunInBackground(params Java.Lang.Void[] @params)
+        {
+            return DMAManger.LoadSurveysForCurrentTechnician();
+        }
+
+        protected override void OnProgressUpdate(params int[] values)
+        {
+            base.OnProgressUpdate(values);
+        }
+    }
+}
