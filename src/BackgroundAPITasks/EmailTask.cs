@@ -17,11 +17,20 @@ namespace AndroidPrimeDeploy.BackgroundAPITasks
         protected override Result RunInBackground(params EmailModel[] @params)
         {
             Result result = new Result();
+            try
+            {
+                result.Success = APIService.Email(@params[0].DMAID, @params[0].EmailAddress);
+            }
+            catch (System.Net.WebException ex)
+            {
+                result.NoNetwork = true;
+            }
 
             return result;
         }
         protected override void OnPostExecute(Result result)
         {
+            m_activity.PostEmail(result, m_serial);
         }
     }
 }

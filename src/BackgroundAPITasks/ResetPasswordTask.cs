@@ -1,6 +1,5 @@
 using Android.App;
 using Android.OS;
-using AndroidPrimeDeploy.Resources;
 using AndroidPrimeDeploy.ScreenActivities;
 using AndroidPrimeDeploy.Services;
 
@@ -37,7 +36,7 @@ namespace AndroidPrimeDeploy.BackgroundAPITasks
             base.OnPostExecute(result);
             m_ProgressDialog.Dismiss();
 
-            if (result.result == LoginResult.Success)
+            if (result.result == LoginResult.OK)
             {
                 m_activity.LoginSuccess(result.TechnicianId, result.UserID, m_username);
             }

@@ -22,6 +22,7 @@ using Android.Support.V4.Content;
 using Android.Runtime;
 using System.IO;
 using Java.IO;
+using Result = Android.App.Result;
 
 namespace AndroidPrimeDeploy.ScreenActivities
 {

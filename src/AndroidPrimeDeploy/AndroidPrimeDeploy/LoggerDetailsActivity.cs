@@ -11,6 +11,7 @@ using AndroidPrimeDeploy.ScreenActivities;
 using AndroidPrimeDeploy.Services;
 using Firebase.Messaging;
 using System;
+using Result = AndroidPrimeDeploy.BackgroundAPITasks.Result;
 
 namespace AndroidPrimeDeploy
 {

@@ -10,7 +10,8 @@ using Android.Support.V4.App;
 using Android.Widget;
 using AndroidPrimeDeploy.Adapters;
 using AndroidPrimeDeploy.BackgroundAPITasks;
-using AndroidPrimeDeploy.Callbacks.Gattcallback;
+using AndroidPrimeDeploy.Callbacks;
+using static AndroidPrimeDeploy.Callbacks.Gattcallback;
 using AndroidPrimeDeploy.Data_Models;
 using AndroidPrimeDeploy.Services;
 using System;
@@ -20,6 +21,7 @@ using Java.Util;
 using Android.Graphics;
 using AlertDialog = Android.App.AlertDialog;
 using Android.Views;
+using Result = AndroidPrimeDeploy.BackgroundAPITasks.Result;
 
 namespace AndroidPrimeDeploy.ScreenActivities
 {

@@ -18,6 +18,7 @@ using System.Linq;
 using AndroidPrimeDeploy.Adapters;
 using Android.Content;
 using AlertDialog = Android.Support.V7.App.AlertDialog;
+using Result = AndroidPrimeDeploy.BackgroundAPITasks.Result;
 
 namespace AndroidPrimeDeploy.ScreenActivities
 {

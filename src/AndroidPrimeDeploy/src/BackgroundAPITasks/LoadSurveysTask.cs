@@ -1,9 +1,7 @@
 using Android.App;
 using Android.OS;
-using AndroidPrimeDeploy.Resources;
 using AndroidPrimeDeploy.Services;
 using AndroidPrimeDeploy.ScreenActivities;
-using AndroidPrimeDeploy.SQLiteClasses;
 
 namespace AndroidPrimeDeploy.BackgroundAPITasks
 {

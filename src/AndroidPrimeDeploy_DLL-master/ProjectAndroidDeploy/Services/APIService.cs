@@ -773,6 +773,52 @@ namespace AndroidPrimeDeploy.Services
         }
 
         /// <summary>
+        /// Uploads A Picture Of The Logger.
+        /// </summary>
+        /// <returns>Status.</returns>
+        /// <param name="image">UploadImageModel Object</param>
+        public static bool UploadImage(UploadImageModel image)
+        {
+            string params_string = JsonConvert.SerializeObject(image);
+
+            WebRequest request = CreateWebRequest($"{URL}/uploadimage", "POST");
+            request.ContentType = "application/json";
+
+            // Encode The String To Byte
+            ASCIIEncoding asciiEncoding = new ASCIIEncoding();
+            byte[] postByteArray = asciiEncoding.GetBytes(params_string);
+            Stream newStream = request.GetRequestStream();
+            newStream.Write(postByteArray, 0, postByteArray.Length);
+            newStream.Close();
+
+            try
+            {
+                // Get The Resposne From The Server
+                WebResponse response = request.GetResponse();
+
+                // Deserialize The Returned JSON Object
+                Stream dataStream = response.GetResponseStream();
+                StreamReader reader = new StreamReader(dataStream);
+                string responseFromServer = reader.ReadToEnd();
+                bool status = JsonConvert.DeserializeObject<bool>(responseFromServer);
+
+                // Clean Up The Streams And The Response
+                response.Close();
+                reader.Close();
+
+                return status;
+            }
+            catch (WebException ex)
+            {
+                throw ex;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
         /// Emails The DMA To The Client.
         /// </summary>
         /// <returns>Operation Status</returns>
