@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using PrimeDeployServer;
 using StandIn;
 using Xunit;
 
@@ -7,15 +10,48 @@ using Xunit;
 
 namespace AndroidPrimeDeploy.Tests
 {
-    // a stand-in phone with storage of its own, the app launched as its user does
-    public static class TestPhone
+    // a stand-in phone with storage of its own, the app launched as its user does, against a stand-in server with a fresh seed
+    public sealed class TestPhone : IDisposable
     {
-        public static Device Start()
+        public Device Phone { get; }
+
+        public StandInServer Server { get; }
+
+        private TestPhone(bool withServer)
         {
+            if (withServer)
+            {
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                listener.Stop();
+                Server = StandInServer.Start($"http://127.0.0.1:{port}", Path.Combine(AppContext.BaseDirectory, "seed.json"));
+                Environment.SetEnvironmentVariable("PRIMEDEPLOY_SERVER", Server.Url);
+            }
+            else
+            {
+                // nothing listens here: the server is down
+                Environment.SetEnvironmentVariable("PRIMEDEPLOY_SERVER", "http://127.0.0.1:9");
+            }
             string data = Path.Combine(Path.GetTempPath(), "primedeploy-tests", Guid.NewGuid().ToString("N"));
-            var device = new Device(typeof(MainActivity).Assembly, data);
-            device.Launch();
-            return device;
+            Phone = new Device(typeof(MainActivity).Assembly, data);
+            Phone.Launch();
+        }
+
+        public static TestPhone Start(bool withServer = true) => new TestPhone(withServer);
+
+        public string Screen => Phone.Screen();
+
+        public void LogIn(string name = "alice", string password = "alice123")
+        {
+            Phone.Type("username_edit", name);
+            Phone.Type("password_edit", password);
+            Phone.Click("loginBtn");
+        }
+
+        public void Dispose()
+        {
+            Server?.Dispose();
         }
     }
 }

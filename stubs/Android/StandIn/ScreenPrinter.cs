@@ -131,7 +131,7 @@ namespace StandIn
                 line.Add("disabled");
             }
             bool named = id != null || (view is TextView t && t.Text.Length > 0) || view is ImageView;
-            if (named)
+            if (named && !(view is ListView))
             {
                 s.AppendLine(indent + string.Join(" ", line));
             }

@@ -1535,6 +1535,11 @@ namespace AndroidPrimeDeploy.Services
 
         private static WebRequest CreateWebRequest(string request_string, string method = "GET")
         {
+            // The Setting PRIMEDEPLOY_SERVER (e.g. http://127.0.0.1:5080) Replaces The Scheme And Host Of Every Address
+            string server = Environment.GetEnvironmentVariable("PRIMEDEPLOY_SERVER");
+            if (!string.IsNullOrEmpty(server))
+                request_string = server.TrimEnd('/') + new Uri(request_string).PathAndQuery;
+
             WebRequest request = WebRequest.Create(request_string);
             request.Credentials = CredentialCache.DefaultCredentials;
             request.Method = method;
