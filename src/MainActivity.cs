@@ -195,6 +195,9 @@ namespace AndroidPrimeDeploy
 
             Button ResetButton = FindViewById<Button>(Resource.Id.ResetPasswordBtn);
             ResetButton.Click += ResetPasswordBtn_Click;
+
+            Button UnsubscribeButton = FindViewById<Button>(Resource.Id.UnsubscribeBtn);
+            UnsubscribeButton.Click += Unsubscribe_Click;
         }
 
         private void ResetPasswordBtn_Click(object sender, EventArgs e)

@@ -34,5 +34,86 @@ namespace AndroidPrimeDeploy.Tests
             Assert.Equal("aaaaaaaa-0000-0000-0000-000000000001", prefs.GetString("UserID", ""));
             Assert.Equal("alice", prefs.GetString("UserName", ""));
         }
+
+        [Fact]
+        public void AWrongPasswordOrNoServerKeepsTheLoginScreenWithItsAlert()
+        {
+            using (var t = TestPhone.Start())
+            {
+                t.LogIn("alice", "wrong");
+                Assert.Contains("-- dialog \"Invalid login details\"", t.Screen);
+                Assert.Contains("== MainActivity", t.Screen);
+            }
+            using (var t = TestPhone.Start(withServer: false))
+            {
+                t.LogIn();
+                Assert.Contains("-- dialog \"No network connection\"", t.Screen);
+            }
+        }
+
+        [Fact]
+        public void ATechnicianFlaggedForResetGoesToTheResetScreen()
+        {
+            using var t = TestPhone.Start();
+            t.LogIn("bob", "bob123");
+            Assert.Contains("== ResetPasswordActivity", t.Screen);
+        }
+
+        [Fact]
+        public void ForgotPasswordChecksItsBoxesAndSendsATemporaryPassword()
+        {
+            using var t = TestPhone.Start();
+            t.Phone.Click("ForgotPasswordBtn");
+            t.Phone.Type("TechNameInput", "");
+            t.Phone.Click("BtnOk");
+            Assert.Contains("\"Technician not entered\"", t.Screen);
+            t.Phone.Press("Ok");
+            t.Phone.Type("TechNameInput", "bob");
+            t.Phone.Click("BtnOk");
+            Assert.Contains("\"Email address not entered\"", t.Screen);
+            t.Phone.Press("Ok");
+            t.Phone.Type("EmailInput", "bob-at-example");
+            t.Phone.Click("BtnOk");
+            Assert.Contains("\"Not a vaid email address\"", t.Screen);
+            t.Phone.Press("Ok");
+            t.Phone.Type("EmailInput", "alice@example.com");
+            t.Phone.Click("BtnOk");
+            Assert.Contains("\"Unable to send temporary password\"", t.Screen);
+            t.Phone.Press("Ok");
+
+            t.Phone.Type("EmailInput", "bob@example.com");
+            t.Phone.Click("BtnOk");
+            Assert.Contains("\"Password reset sent\"", t.Screen);
+            t.Phone.Press("Ok");
+            t.Phone.Click("BtnCancel");
+            Assert.DoesNotContain("TechNameInput", t.Screen);
+
+            // the temporary password from the e-mail logs in to the reset screen
+            t.LogIn("bob", t.Server.State.Technicians.Single(x => x.Name == "bob").Password);
+            Assert.Contains("== ResetPasswordActivity", t.Screen);
+        }
+
+        [Fact]
+        public void StopNotificationsUnsubscribesTheTechniciansTopics()
+        {
+            using var t = TestPhone.Start();
+            t.LogIn();
+            t.Phone.Back();
+            t.Phone.Click("UnsubscribeBtn");
+
+            Assert.Contains("\"All notificiations stopped\"", t.Screen);
+            Assert.Empty(t.Phone.Topics);
+        }
+
+        [Fact]
+        public void CloseAndBackSendTheAppToTheBackground()
+        {
+            using var t = TestPhone.Start(withServer: false);
+            t.Phone.Click("CloseBtn");
+            Assert.Contains("in the background (MainActivity)", t.Screen);
+            t.Phone.Open();
+            t.Phone.Back();
+            Assert.Contains("in the background (MainActivity)", t.Screen);
+        }
     }
 }

@@ -36,13 +36,13 @@ namespace Firebase.Messaging
 
         public Android.Gms.Tasks.Task SubscribeToTopic(string topic)
         {
-            Device.Current.Topics.Add(topic);
+            Device.Current.TopicSet.Add(topic);
             return new Android.Gms.Tasks.Task();
         }
 
         public Android.Gms.Tasks.Task UnsubscribeFromTopic(string topic)
         {
-            Device.Current.Topics.Remove(topic);
+            Device.Current.TopicSet.Remove(topic);
             return new Android.Gms.Tasks.Task();
         }
     }

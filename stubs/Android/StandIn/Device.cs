@@ -20,7 +20,8 @@ namespace StandIn
         internal readonly string DataFolder;
         internal readonly List<Activity> Stack = new List<Activity>();
         internal readonly List<string> Toasts = new List<string>();
-        internal readonly SortedSet<string> Topics = new SortedSet<string>(StringComparer.Ordinal);
+        private readonly SortedSet<string> m_topics = new SortedSet<string>(StringComparer.Ordinal);
+        internal SortedSet<string> TopicSet => m_topics;
         internal readonly List<(Context Context, BroadcastReceiver Receiver, IntentFilter Filter)> Receivers = new List<(Context, BroadcastReceiver, IntentFilter)>();
         internal readonly Dictionary<Type, Service> Services = new Dictionary<Type, Service>();
         internal readonly Dictionary<string, SharedPreferences> Preferences = new Dictionary<string, SharedPreferences>();
@@ -51,6 +52,8 @@ namespace StandIn
         public bool Running => Stack.Count > 0;
 
         public Activity TopActivity => Top;
+
+        public IReadOnlyCollection<string> Topics => m_topics;
 
         // ---------------------------------------------------------------- the user's actions
 

@@ -58,9 +58,9 @@ namespace StandIn
                 s.AppendLine("toasts: " + string.Join(" | ", device.Toasts));
                 device.Toasts.Clear();
             }
-            if (device.Topics.Count > 0)
+            if (device.TopicSet.Count > 0)
             {
-                s.AppendLine("topics: " + string.Join(", ", device.Topics));
+                s.AppendLine("topics: " + string.Join(", ", device.TopicSet));
             }
             return s.ToString();
         }

@@ -107,6 +107,9 @@ namespace AndroidPrimeDeploy.Services
                 if (loginModel[0] == Guid.Empty)
                     loginResult.result = LoginResult.InvalidLogin;
 
+                loginResult.TechnicianId = loginModel[0];
+                loginResult.UserID = loginModel[1];
+
                 // Clean Up The Streams And The Response
                 response.Close();
                 reader.Close();
