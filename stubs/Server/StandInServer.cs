@@ -45,6 +45,7 @@ namespace PrimeDeployServer
 
         public void Dispose() => m_app.StopAsync().GetAwaiter().GetResult();
 
+
         private void Map()
         {
             Get("/primedeploy/login", q => Login(q["data"]));

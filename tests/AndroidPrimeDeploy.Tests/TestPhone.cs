@@ -49,6 +49,11 @@ namespace AndroidPrimeDeploy.Tests
             Phone.Click("loginBtn");
         }
 
+        public void StopServer()
+        {
+            Server.Dispose();
+        }
+
         public void Dispose()
         {
             Server?.Dispose();
