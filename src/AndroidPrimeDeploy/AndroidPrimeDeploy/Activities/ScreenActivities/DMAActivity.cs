@@ -320,6 +320,15 @@ namespace AndroidPrimeDeploy.ScreenActivities
             Android.Widget.Button DashboardBtn = FindViewById<Button>(Resource.Id.gotodash);
             DashboardBtn.Click += DashboardBtn_Click;
 
+            Android.Widget.Button CameraBtn = FindViewById<Button>(Resource.Id.CameraBtn);
+            CameraBtn.Click += CameraBtn_Click;
+
+            Android.Widget.Button RefreshBtn = FindViewById<Button>(Resource.Id.RefreshBtn);
+            RefreshBtn.Click += RefreshBtn_Click;
+
+            Android.Widget.Button ExitBtn = FindViewById<Button>(Resource.Id.exitBtn);
+            ExitBtn.Click += ExitBtn_Click;
+
             NoSerialsText = FindViewById<TextView>(Resource.Id.tvMessage);
             NoSerialsText.SetTextColor(Color.ParseColor("#00243b"));
 
