@@ -294,6 +294,9 @@ namespace AndroidPrimeDeploy.ScreenActivities
 
             Button DashBoardBtn = FindViewById<Button>(Resource.Id.DashboardBtn);
             DashBoardBtn.Click += DashboardBtn_Click;
+
+            Button ExitBtn = FindViewById<Button>(Resource.Id.ExitBtn);
+            ExitBtn.Click += ExitBtn_Click;
         }
 
         void CreateDeploymentButton_Click(object sender, EventArgs e)

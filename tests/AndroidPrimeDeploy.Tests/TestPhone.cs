@@ -49,6 +49,21 @@ namespace AndroidPrimeDeploy.Tests
             Phone.Click("loginBtn");
         }
 
+        // a picture for the phone's gallery and camera: a PNG of that size
+        public static string Picture(int width, int height)
+        {
+            string path = Path.Combine(Path.GetTempPath(), "primedeploy-tests", Guid.NewGuid().ToString("N") + ".png");
+            byte[] header = { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10, 0, 0, 0, 13, (byte)'I', (byte)'H', (byte)'D', (byte)'R' };
+            using (var file = new BinaryWriter(File.Create(path)))
+            {
+                file.Write(header);
+                file.Write(IPAddress.HostToNetworkOrder(width));
+                file.Write(IPAddress.HostToNetworkOrder(height));
+                file.Write(new byte[] { 8, 2, 0, 0, 0 });
+            }
+            return path;
+        }
+
         public void StopServer()
         {
             Server.Dispose();

@@ -74,7 +74,7 @@ namespace Android.App
         {
             StartIntent = intent;
             Intent = intent;
-            Title = GetType().GetCustomAttribute<ActivityAttribute>()?.Label ?? Device.Current.Resources.ManifestValue("label") ?? "";
+            Title = GetType().GetCustomAttribute<ActivityAttribute>()?.Label ?? Device.Current.Resources.ApplicationLabel;
         }
 
         public Intent Intent { get; set; }
@@ -102,6 +102,8 @@ namespace Android.App
         public virtual void SetContentView(int layoutResID)
         {
             ContentView = Device.Current.Resources.Inflate(layoutResID, this);
+            // the first box takes the focus, as on Android
+            CurrentFocusView = Device.AllViews(ContentView).OfType<EditText>().FirstOrDefault();
         }
 
         public T FindViewById<T>(int id) where T : View

@@ -53,6 +53,8 @@ namespace StandIn
             return name != null && m_strings.TryGetValue(name, out string text) ? text : throw new InvalidOperationException($"no string resource {id}");
         }
 
+        internal string ApplicationLabel => (string)Manifest?.Element("application")?.Attribute(AndroidNs + "label") ?? "";
+
         internal string ManifestValue(string attribute)
         {
             return (string)Manifest?.Attribute(AndroidNs + attribute);
