@@ -144,7 +144,9 @@ namespace Android.Gms.Maps
 
         private Marker Find(string title)
         {
-            return Markers.FirstOrDefault(m => m.Title == title) ?? throw new InvalidOperationException($"no marker {title} on the map");
+            // a marker without a title is told by its tag, as the screen shows it
+            return Markers.FirstOrDefault(m => m.Title == title) ?? Markers.FirstOrDefault(m => m.Title == null && m.Tag?.ToString() == title)
+                ?? throw new InvalidOperationException($"no marker {title} on the map");
         }
 
         internal void ClickMarker(string title)

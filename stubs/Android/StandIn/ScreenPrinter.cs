@@ -160,7 +160,7 @@ namespace StandIn
             s.AppendLine($"{indent}camera {map.Projection.Target} zoom {map.Projection.Zoom.ToString("0.#", CultureInfo.InvariantCulture)}");
             foreach (var marker in map.Markers)
             {
-                s.AppendLine($"{indent}marker \"{marker.Title}\" {marker.Position} {device.Resources.NameOf("Drawable", marker.IconResource) ?? "default"}" + (marker.Draggable ? " draggable" : ""));
+                s.AppendLine($"{indent}marker \"{marker.Title ?? marker.Tag?.ToString()}\" {marker.Position} {device.Resources.NameOf("Drawable", marker.IconResource) ?? "default"}" + (marker.Draggable ? " draggable" : ""));
             }
             foreach (var line in map.Polylines)
             {
