@@ -67,6 +67,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
 
             Markers = new List<Marker>();
             SetUIEvents();
+            LoadLoggers();
         }
  
         private void LoadLoggers()

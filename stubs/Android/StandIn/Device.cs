@@ -20,6 +20,7 @@ namespace StandIn
         internal readonly string DataFolder;
         internal readonly List<Activity> Stack = new List<Activity>();
         internal readonly List<string> Toasts = new List<string>();
+        internal readonly List<string> ClosedAlerts = new List<string>();
         private readonly SortedSet<string> m_topics = new SortedSet<string>(StringComparer.Ordinal);
         internal SortedSet<string> TopicSet => m_topics;
         internal readonly List<(Context Context, BroadcastReceiver Receiver, IntentFilter Filter)> Receivers = new List<(Context, BroadcastReceiver, IntentFilter)>();
@@ -402,6 +403,10 @@ namespace StandIn
             activity.OnDestroy();
             foreach (Dialog dialog in activity.Dialogs.ToList())
             {
+                if (dialog.Shown && dialog is IAlert alert)
+                {
+                    ClosedAlerts.Add($"\"{dialog.TitleText}\": {alert.Message}");
+                }
                 dialog.Dismiss();
             }
             Receivers.RemoveAll(r => r.Context == activity);

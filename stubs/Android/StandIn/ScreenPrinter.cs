@@ -53,6 +53,11 @@ namespace StandIn
                     }
                 }
             }
+            foreach (string alert in device.ClosedAlerts)
+            {
+                s.AppendLine("(closed with its screen) alert " + alert);
+            }
+            device.ClosedAlerts.Clear();
             if (device.Toasts.Count > 0)
             {
                 s.AppendLine("toasts: " + string.Join(" | ", device.Toasts));
