@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using StandIn;
@@ -14,9 +15,12 @@ namespace Phone
         {
             int at = Array.IndexOf(args, "--data");
             string data = at >= 0 && at + 1 < args.Length ? args[at + 1] : "phone-data";
+            // what the app writes to its console goes to the phone's log (standard error), as logcat takes it on Android
+            TextWriter screen = Console.Out;
+            Console.SetOut(Console.Error);
             var device = new Device(Assembly.Load("AndroidPrimeDeploy"), data);
             device.Launch();
-            Console.Write(device.Screen());
+            screen.Write(device.Screen());
 
             string line;
             while ((line = Console.ReadLine()) != null)
@@ -26,16 +30,17 @@ namespace Phone
                 {
                     continue;
                 }
-                Console.WriteLine("> " + line);
+                screen.WriteLine("> " + line);
                 try
                 {
                     Act(device, line);
                 }
                 catch (Exception ex) when (ex is InvalidOperationException || ex is FormatException || ex is IndexOutOfRangeException || ex is InvalidCastException)
                 {
-                    Console.WriteLine("! " + ex.Message);
+                    screen.WriteLine("! " + ex.Message);
                 }
-                Console.Write(device.Screen());
+                screen.Write(device.Screen());
+                screen.Flush();
             }
             return 0;
         }

@@ -125,6 +125,9 @@ namespace AndroidPrimeDeploy.ScreenActivities
             ProgClearBtn.Click += ProgClearBtn_Click;
             ProgStopBtn.Click += ProgStopBtn_Click;
             MapBtn.Click += MapBtn_Click;
+            FindViewById<Button>(Resource.Id.ProgClearDeviceBtn).Click += ClearDevice_Click;
+            FindViewById<Button>(Resource.Id.CloseLoggerInfoBtn).Click += CloseLoggerInfo_Click;
+            FindViewById<Button>(Resource.Id.ProgExitBtn).Click += ExitBtn_Click;
 
             progressBar = FindViewById<ProgressBar>(Resource.Id.progressBarPrime);
             gpsMessageTextView = FindViewById<TextView>(Resource.Id.GPSMessageTextView);
@@ -182,7 +185,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
             {
                 //Need to set things up and go to configuration page
                 Intent configureScreen = new Intent(this, typeof(ConfigureActivity));
-                configureScreen.PutExtra("DMA_ID", m_DMAID);
+                configureScreen.PutExtra("DMA_ID", m_DMAID.ToString());
                 configureScreen.PutExtra("DMA_NAME", m_DMAName);
                 StartActivity(configureScreen);
             }
