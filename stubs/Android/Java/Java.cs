@@ -20,12 +20,8 @@ namespace Java.Lang
 
         public static implicit operator Object(int value) => new Integer(value);
         public static implicit operator Object(long value) => new Long(value);
-        public static implicit operator Object(bool value) => new Boolean(value);
-        public static implicit operator Object(string value) => value == null ? null : new String(value);
         public static explicit operator int(Object value) => Convert.ToInt32(value);
         public static explicit operator long(Object value) => Convert.ToInt64(value);
-        public static explicit operator bool(Object value) => Convert.ToBoolean(value);
-        public static explicit operator string(Object value) => value?.ToString();
     }
 
     public sealed class Void : Object
@@ -76,13 +72,6 @@ namespace Java.Lang
     public sealed class Long : Number
     {
         public Long(long value) : base(value)
-        {
-        }
-    }
-
-    public sealed class Boolean : Number
-    {
-        public Boolean(bool value) : base(value)
         {
         }
     }

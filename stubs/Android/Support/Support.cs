@@ -62,25 +62,10 @@ namespace Android.Support.V7.App
         public ActionBar SupportActionBar => m_actionBar ?? (m_actionBar = new ActionBar(this));
     }
 
-    public class ActionBar : Java.Lang.Object
+    public class ActionBar : Android.App.ActionBar
     {
-        private readonly Android.App.Activity m_activity;
-
-        internal ActionBar(Android.App.Activity activity)
+        internal ActionBar(Android.App.Activity activity) : base(activity)
         {
-            m_activity = activity;
-        }
-
-        public string Title
-        {
-            get => m_activity.Title;
-            set => m_activity.Title = value;
-        }
-
-        public string Subtitle
-        {
-            get => m_activity.SubtitleText;
-            set => m_activity.SubtitleText = value;
         }
     }
 

@@ -386,11 +386,6 @@ namespace Android.Widget
 
         public abstract View GetView(int position, View convertView, ViewGroup parent);
 
-        public virtual Java.Lang.Object GetItem(int position)
-        {
-            return null;
-        }
-
         public void NotifyDataSetChanged()
         {
             Lists.ToList().ForEach(list => list.Refresh());
