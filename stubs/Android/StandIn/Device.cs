@@ -439,12 +439,6 @@ namespace StandIn
 
         internal void SendBroadcast(Context from, Intent intent)
         {
-            if (from is Service service && service.Pending.Count > 0)
-            {
-                Looper.Post(() => { });
-                service.Pending[0]();
-                service.Pending.RemoveAt(0);
-            }
             Looper.Post(() =>
             {
                 foreach (var registration in Receivers.Where(r => r.Filter.Actions.Contains(intent.Action)).ToList())
@@ -452,6 +446,12 @@ namespace StandIn
                     registration.Receiver.OnReceive(registration.Context, intent);
                 }
             });
+            // a service reports back by its broadcast: its work is no longer in flight
+            if (from is Service service && service.Pending.Count > 0)
+            {
+                service.Pending[0]();
+                service.Pending.RemoveAt(0);
+            }
         }
 
         internal SharedPreferences Prefs(string name)
