@@ -317,7 +317,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
                     CurrentDateTime = System.DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss"),
                 };
                 LatLng pos = new LatLng(selectedLoggerDetails.Latitude, selectedLoggerDetails.Longitude);
-                CreateDeploymentTask task = new CreateDeploymentTask(this, selectedLoggerDetails.Id, pos);
+                CreateDeploymentTask task = new CreateDeploymentTask(this, 0, pos);
                 task.Execute(deploy);
             });
             builder.SetNegativeButton("Cancel", (senderAlert, args) =>

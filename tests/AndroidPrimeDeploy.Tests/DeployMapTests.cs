@@ -128,7 +128,8 @@ namespace AndroidPrimeDeploy.Tests
             t.Phone.Click("CreateDeploymentButton");
             t.Phone.Press("Create deployment");
 
-            Assert.Contains("-- dialog \"Logger is now deployed\"", t.Screen);
+            Assert.Contains("Successfully created a deployment record for this logger for today", t.Screen);
+            Assert.Single(t.Screen.Split('\n'), l => l.Contains("marker \"A1B2C3\""));
             Assert.NotEqual(9001, Logger(t, "A1B2C3").DeploymentId);
             Assert.Contains(t.Server.State.Deployments, d => d.Id == Logger(t, "A1B2C3").DeploymentId);
         }
