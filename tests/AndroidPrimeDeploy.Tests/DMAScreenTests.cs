@@ -97,10 +97,12 @@ namespace AndroidPrimeDeploy.Tests
                 t.Phone.Press("Ok");
             }
 
+            t.Phone.Click("imageButton1");
             t.Phone.Type("logserialnum", "123456");
             t.Phone.Click("addserialtomultiplegroups");
             t.Phone.Press("Yes");
-            Assert.Contains("text1 TextView \"123456\"", t.Screen);
+            t.Phone.Type("logserialnum", "12");
+            Assert.Single(t.Screen.Split('\n'), l => l.Contains("text1 TextView \"123456\""));
             Assert.Equal(1, DMAOf(t, "123456"));
         }
 

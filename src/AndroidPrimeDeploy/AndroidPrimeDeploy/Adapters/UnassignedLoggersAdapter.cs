@@ -77,6 +77,7 @@ namespace AndroidPrimeDeploy.Adapters
 
         public void RemoveItemAt(int index)
         {
+            FullList.Remove(UnassignedLoggers[index]);
             UnassignedLoggers.RemoveAt(index);
             NotifyDataSetChanged();
         }
