@@ -498,7 +498,7 @@ namespace StandIn
             {
                 throw new InvalidOperationException($"the alert has no button {text}");
             }
-            m_buttons[which].Handler?.Invoke(dialog, new DialogClickEventArgs(which - 3));
+            m_buttons[which].Handler?.Invoke(dialog, new DialogClickEventArgs());
             dialog.Dismiss();
         }
     }

@@ -122,7 +122,7 @@ namespace Android.Content
 
         public Android.Net.Uri Data { get; set; }
 
-        public Bundle Extras => m_extras.Count == 0 ? null : new Bundle(m_extras);
+        public Bundle Extras => m_extras.Count == 0 ? null : new Bundle();
 
         public Intent SetAction(string action)
         {
@@ -180,12 +180,6 @@ namespace Android.Content
 
     public class DialogClickEventArgs : EventArgs
     {
-        internal DialogClickEventArgs(int which)
-        {
-            Which = which;
-        }
-
-        public int Which { get; }
     }
 
     public interface ISharedPreferences

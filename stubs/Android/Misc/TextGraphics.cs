@@ -32,21 +32,12 @@ namespace Android.Text
 
     public class TextChangedEventArgs : EventArgs
     {
-        public TextChangedEventArgs(IEnumerable<char> text, int start, int beforeCount, int afterCount)
+        public TextChangedEventArgs(IEnumerable<char> text)
         {
             Text = text;
-            Start = start;
-            BeforeCount = beforeCount;
-            AfterCount = afterCount;
         }
 
         public IEnumerable<char> Text { get; }
-
-        public int Start { get; }
-
-        public int BeforeCount { get; }
-
-        public int AfterCount { get; }
     }
 }
 

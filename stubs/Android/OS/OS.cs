@@ -1,6 +1,5 @@
 // Stand-in for Mono.Android's Android.OS (bundles, handlers, AsyncTask, build info) and Android.Runtime.
 using System;
-using System.Collections.Generic;
 using System.Threading;
 using StandIn;
 
@@ -8,14 +7,6 @@ namespace Android.OS
 {
     public sealed class Bundle : Java.Lang.Object
     {
-        private readonly Dictionary<string, object> m_values;
-
-        internal Bundle(Dictionary<string, object> values)
-        {
-            m_values = new Dictionary<string, object>(values);
-        }
-
-        public bool ContainsKey(string key) => m_values.ContainsKey(key);
     }
 
     public interface IBinder

@@ -28,9 +28,8 @@ namespace Android.Widget
             get => m_text;
             set
             {
-                string before = m_text;
                 m_text = value ?? "";
-                TextChanged?.Invoke(this, new TextChangedEventArgs(new Java.Lang.String(m_text), 0, before.Length, m_text.Length));
+                TextChanged?.Invoke(this, new TextChangedEventArgs(new Java.Lang.String(m_text)));
             }
         }
 
