@@ -64,9 +64,14 @@ namespace AndroidPrimeDeploy.Tests
         }
 
         [Fact]
-        public void RenamingADMAShowsAndStoresTheNewName()
+        public void RenamingADMAAfterTheDashboardRoundTripShowsAndStoresTheNewName()
         {
             using var t = AtDMAList();
+            // the DMA screen's Dashboard opens a second list, whose load gives the manager a new list
+            t.Phone.Item("dmaListView", 0);
+            t.Phone.Click("gotodash");
+            t.Phone.Back();
+            t.Phone.Back();
             t.Phone.Click("renameDmaBtn", 1);
             t.Phone.Type("InputText", "South Side");
             t.Phone.Click("BtnOk");

@@ -158,7 +158,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
             }
             ShownDMAs.Add(new DisplayDMA(result.Id, (int)DMAStatus.Active, name));
             FindViewById<EditText>(Resource.Id.newDmaName).Text = "";
-            m_adapter.NotifyDataSetChanged();
+            LoadDMAListView(true);
         }
 
         internal void RemoveDMAFromUI(int DMAID, Result result)
@@ -168,7 +168,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
                 return;
             }
             DMAManger.DeleteDMAFromLocalStorage(DMAID);
-            m_adapter.NotifyDataSetChanged();
+            LoadDMAListView(true);
         }
 
         internal void SetListItemNameChanged(int DMAID, string name, Result result)
@@ -178,7 +178,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
                 return;
             }
             ShownDMAs.Find(p => p.Id == DMAID).Name = name;
-            m_adapter.NotifyDataSetChanged();
+            LoadDMAListView(true);
         }
 
         internal void SetListItemStatusChangedToComplete(int DMAID, Result result)
@@ -188,7 +188,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
                 return;
             }
             ShownDMAs.Find(p => p.Id == DMAID).Status = DMAStatus.Recovery;
-            m_adapter.NotifyDataSetChanged();
+            LoadDMAListView(true);
         }
 
         internal void PostEmail(Result result, string serial)
