@@ -498,8 +498,12 @@ namespace StandIn
             {
                 throw new InvalidOperationException($"the alert has no button {text}");
             }
-            m_buttons[which].Handler?.Invoke(dialog, new DialogClickEventArgs());
-            dialog.Dismiss();
+            EventHandler<DialogClickEventArgs> handler = m_buttons[which].Handler;
+            StandIn.Device.Current.Looper.Post(() =>
+            {
+                handler?.Invoke(dialog, new DialogClickEventArgs());
+                dialog.Dismiss();
+            });
         }
     }
 }

@@ -151,7 +151,8 @@ namespace Android.Gms.Maps
 
         internal void ClickMarker(string title)
         {
-            MarkerClick?.Invoke(this, new MarkerClickEventArgs(true, Find(title)));
+            Marker marker = Find(title);
+            StandIn.Device.Current.Looper.Post(() => MarkerClick?.Invoke(this, new MarkerClickEventArgs(true, marker)));
         }
 
         internal void DragMarker(string title, double latitude, double longitude)
@@ -161,13 +162,16 @@ namespace Android.Gms.Maps
             {
                 throw new InvalidOperationException($"marker {title} cannot be dragged");
             }
-            marker.Position = new LatLng(latitude, longitude);
-            MarkerDragEnd?.Invoke(this, new MarkerDragEndEventArgs(marker));
+            StandIn.Device.Current.Looper.Post(() =>
+            {
+                marker.Position = new LatLng(latitude, longitude);
+                MarkerDragEnd?.Invoke(this, new MarkerDragEndEventArgs(marker));
+            });
         }
 
         internal void Click(double latitude, double longitude)
         {
-            MapClick?.Invoke(this, new MapClickEventArgs(new LatLng(latitude, longitude)));
+            StandIn.Device.Current.Looper.Post(() => MapClick?.Invoke(this, new MapClickEventArgs(new LatLng(latitude, longitude))));
         }
 
         public class MarkerClickEventArgs : EventArgs

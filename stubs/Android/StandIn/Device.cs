@@ -57,6 +57,7 @@ namespace StandIn
         public IReadOnlyCollection<string> Topics => m_topics;
 
         // ---------------------------------------------------------------- the user's actions
+        // what a user's touch makes the app do runs on the UI thread's queue, so what the app throws there crashes it, as on Android
 
         public void Launch(IDictionary<string, string> extras = null)
         {
@@ -101,7 +102,7 @@ namespace StandIn
         {
             var edit = (EditText)Find(id, 0);
             Top.CurrentFocusView = edit;
-            edit.Type(text);
+            Looper.Post(() => edit.Type(text));
             Idle();
         }
 
@@ -112,7 +113,7 @@ namespace StandIn
             {
                 throw new InvalidOperationException($"{id} is disabled");
             }
-            view.PerformClick();
+            Looper.Post(view.PerformClick);
             Idle();
         }
 
@@ -132,7 +133,7 @@ namespace StandIn
         public void SetTime(int hour, int minute)
         {
             var picker = TopDialog as TimePickerDialog ?? throw new InvalidOperationException("no time picker is shown");
-            picker.Set(hour, minute);
+            Looper.Post(() => picker.Set(hour, minute));
             Idle();
         }
 
@@ -143,14 +144,18 @@ namespace StandIn
                 throw new InvalidOperationException("the app is not on the screen");
             }
             Dialog dialog = TopDialog;
-            if (dialog != null)
+            Activity top = Top;
+            Looper.Post(() =>
             {
-                dialog.Cancel();
-            }
-            else
-            {
-                Top.OnBackPressed();
-            }
+                if (dialog != null)
+                {
+                    dialog.Cancel();
+                }
+                else
+                {
+                    top.OnBackPressed();
+                }
+            });
             Idle();
         }
 
@@ -194,7 +199,7 @@ namespace StandIn
             CameraText = text;
             foreach (var camera in Cameras.ToList())
             {
-                camera.Show(text);
+                Looper.Post(() => camera.Show(text));
             }
             Idle();
         }
@@ -233,7 +238,12 @@ namespace StandIn
             View source = AllViews(Top.ContentView).FirstOrDefault(v => v is TextView t && t.Text == text && v.Shown)
                 ?? throw new InvalidOperationException($"nothing shows {text}");
             DraggedView = null;
-            source.PerformLongClick();
+            Looper.Post(source.PerformLongClick);
+            Idle();
+            if (!Running)
+            {
+                return;
+            }
             if (DraggedView == null)
             {
                 throw new InvalidOperationException($"{text} cannot be dragged");
@@ -249,10 +259,13 @@ namespace StandIn
             {
                 throw new InvalidOperationException("nothing takes a drop on the map");
             }
-            target.RaiseDrag(DragAction.Started, 0, 0);
-            target.RaiseDrag(DragAction.Drop, point.X, point.Y);
-            target.RaiseDrag(DragAction.Exited, point.X, point.Y);
-            DraggedView = null;
+            Looper.Post(() =>
+            {
+                target.RaiseDrag(DragAction.Started, 0, 0);
+                target.RaiseDrag(DragAction.Drop, point.X, point.Y);
+                target.RaiseDrag(DragAction.Exited, point.X, point.Y);
+                DraggedView = null;
+            });
             Idle();
         }
 

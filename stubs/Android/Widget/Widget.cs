@@ -257,7 +257,8 @@ namespace Android.Widget
             {
                 throw new InvalidOperationException($"the list has no row {position}");
             }
-            ItemClick?.Invoke(this, new ItemClickEventArgs(this, GetChildAt(position), position, position));
+            View row = GetChildAt(position);
+            StandIn.Device.Current.Looper.Post(() => ItemClick?.Invoke(this, new ItemClickEventArgs(this, row, position, position)));
         }
 
         public class ItemClickEventArgs : EventArgs
