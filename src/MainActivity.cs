@@ -155,12 +155,12 @@ namespace AndroidPrimeDeploy
                     builder.SetTitle("Error");
                     builder.SetMessage(Android.Gms.Common.GoogleApiAvailability.Instance.GetErrorString(resultCode));
                     builder.SetPositiveButton("Ok", (senderAlert, args) => {
+                        Finish();
                     });
 
                     Dialog dialog = builder.Create();
                     dialog.SetCanceledOnTouchOutside(false);
                     dialog.Show();
-                    Finish();
                 }
                 else
                 {
@@ -168,12 +168,12 @@ namespace AndroidPrimeDeploy
                     builder.SetTitle("Error");
                     builder.SetMessage("This device is not supported");
                     builder.SetPositiveButton("Ok", (senderAlert, args) => {
+                        Finish();
                     });
 
                     Dialog dialog = builder.Create();
                     dialog.SetCanceledOnTouchOutside(false);
                     dialog.Show();
-                    Finish();
                 }
             }
         }
@@ -275,7 +275,7 @@ namespace AndroidPrimeDeploy
         // cancel the forgot password process
         private void CancelForgotBtn_Click(object sender, EventArgs e)
         {
-            ForgotPasswordDialog.Hide();
+            ForgotPasswordDialog.Dismiss();
         }
 
         private void CloseBtn_Click(object sender, EventArgs e)

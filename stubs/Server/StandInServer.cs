@@ -48,8 +48,8 @@ namespace PrimeDeployServer
 
         private void Map()
         {
-            Get("/primedeploy/login", q => Login(q["data"]));
-            Get("/primedeploy/passwordresetandlogin", q => ResetPassword(q["data"]));
+            Post("/primedeploy/login", b => Login(b.Str("data")));
+            Post("/primedeploy/passwordresetandlogin", b => ResetPassword(b.Str("data")));
             Post("/forgotpassword/technician", b => ForgotPassword(b.Str("username"), b.Str("email")));
 
             Post("/primedeploy/getloggernotes", b => LoggerOf(b.Long("LoggerID"), b.Guid("UserID")) is Logger l

@@ -146,10 +146,10 @@ namespace AndroidPrimeDeploy.Tests
             Assert.Contains("-- dialog \"Cannot add empty notes\"", t.Screen);
             t.Phone.Press("Ok");
 
-            t.Phone.Type("AddNotesEdit", "Valve replaced");
+            t.Phone.Type("AddNotesEdit", "Vanne remplacée");
             t.Phone.Click("AddNoteBtn");
-            Assert.Contains("noteslist RecyclerView\n    noteContentText TextView \"Valve replaced\"\n    noteAuthorText TextView \"alice\"", t.Screen);
-            Assert.Contains(t.Server.State.Notes, n => n.ParentId == 1001 && n.Content == "Valve replaced");
+            Assert.Contains("noteslist RecyclerView\n    noteContentText TextView \"Vanne remplacée\"\n    noteAuthorText TextView \"alice\"", t.Screen);
+            Assert.Contains(t.Server.State.Notes, n => n.ParentId == 1001 && n.Content == "Vanne remplacée");
         }
 
         [Fact]

@@ -1,4 +1,7 @@
+using System;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using Xunit;
 
 namespace AndroidPrimeDeploy.Tests
@@ -49,6 +52,16 @@ namespace AndroidPrimeDeploy.Tests
                 t.LogIn();
                 Assert.Contains("-- dialog \"No network connection\"", t.Screen);
             }
+            // a server that takes the connection and never answers: the login gives up as with no network
+            var silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            using (var t = TestPhone.Start(withServer: false))
+            {
+                Environment.SetEnvironmentVariable("PRIMEDEPLOY_SERVER", $"http://127.0.0.1:{((IPEndPoint)silent.LocalEndpoint).Port}");
+                t.LogIn();
+                Assert.Contains("-- dialog \"No network connection\"", t.Screen);
+            }
+            silent.Stop();
         }
 
         [Fact]

@@ -32,12 +32,17 @@ namespace AndroidPrimeDeploy.Services
             var plainTextBytes = System.Text.Encoding.UTF8.GetBytes(credentials);
             string base64tring = System.Convert.ToBase64String(plainTextBytes, System.Base64FormattingOptions.None);
 
-            // Create A Parameterized Query
-            WebRequest request = CreateWebRequest($"{URL}/login/?data={Uri.EscapeDataString(base64tring)}", "GET");
+            // Create A Request That Carries The Credentials In Its Body, Not In Its Address
+            WebRequest request = CreateWebRequest($"{URL}/login/", "POST");
+            request.ContentType = "application/json";
+            byte[] postByteArray = new UTF8Encoding().GetBytes(JsonConvert.SerializeObject(new { data = base64tring }));
 
             try
             {
                 // Send The Query To The Server, And Get A Response
+                Stream newStream = request.GetRequestStream();
+                newStream.Write(postByteArray, 0, postByteArray.Length);
+                newStream.Close();
                 WebResponse response = request.GetResponse();
 
                 // Deserialize The Returned JSON Object
@@ -85,8 +90,10 @@ namespace AndroidPrimeDeploy.Services
             var plainTextBytes = System.Text.Encoding.UTF8.GetBytes(credentials);
             string base64tring = System.Convert.ToBase64String(plainTextBytes, System.Base64FormattingOptions.None);
 
-            // Create A Parameterized Query
-            WebRequest request = CreateWebRequest($"{URL}/passwordresetandlogin/?data={Uri.EscapeDataString(base64tring)}", "GET");
+            // Create A Request That Carries The Credentials In Its Body, Not In Its Address
+            WebRequest request = CreateWebRequest($"{URL}/passwordresetandlogin/", "POST");
+            request.ContentType = "application/json";
+            byte[] postByteArray = new UTF8Encoding().GetBytes(JsonConvert.SerializeObject(new { data = base64tring }));
 
             // Create The Return Result
             LoginResultModel loginResult = new LoginResultModel();
@@ -94,6 +101,9 @@ namespace AndroidPrimeDeploy.Services
             try
             {
                 // Send The Query To The Server, And Get A Response
+                Stream newStream = request.GetRequestStream();
+                newStream.Write(postByteArray, 0, postByteArray.Length);
+                newStream.Close();
                 WebResponse response = request.GetResponse();
 
                 // Deserialize The Returned JSON Object
@@ -146,8 +156,8 @@ namespace AndroidPrimeDeploy.Services
             request.ContentType = "application/json";
 
             // Encode The String To Byte
-            ASCIIEncoding asciiEncoding = new ASCIIEncoding();
-            byte[] postByteArray = asciiEncoding.GetBytes(json);
+            UTF8Encoding utf8Encoding = new UTF8Encoding();
+            byte[] postByteArray = utf8Encoding.GetBytes(json);
             Stream newStream = request.GetRequestStream();
             newStream.Write(postByteArray, 0, postByteArray.Length);
             newStream.Close();
@@ -204,8 +214,8 @@ namespace AndroidPrimeDeploy.Services
             request.ContentType = "application/json";
 
             // Encode The String To Byte
-            ASCIIEncoding asciiEncoding = new ASCIIEncoding();
-            byte[] postByteArray = asciiEncoding.GetBytes(params_string);
+            UTF8Encoding utf8Encoding = new UTF8Encoding();
+            byte[] postByteArray = utf8Encoding.GetBytes(params_string);
             Stream newStream = request.GetRequestStream();
             newStream.Write(postByteArray, 0, postByteArray.Length);
             newStream.Close();
@@ -249,8 +259,8 @@ namespace AndroidPrimeDeploy.Services
             request.ContentType = "application/json";
 
             // Encode The String To Byte
-            ASCIIEncoding asciiEncoding = new ASCIIEncoding();
-            byte[] postByteArray = asciiEncoding.GetBytes(params_string);
+            UTF8Encoding utf8Encoding = new UTF8Encoding();
+            byte[] postByteArray = utf8Encoding.GetBytes(params_string);
             Stream newStream = request.GetRequestStream();
             newStream.Write(postByteArray, 0, postByteArray.Length);
             newStream.Close();
@@ -299,8 +309,8 @@ namespace AndroidPrimeDeploy.Services
             request.ContentType = "application/json";
 
             // Encode The String To Byte
-            ASCIIEncoding asciiEncoding = new ASCIIEncoding();
-            byte[] postByteArray = asciiEncoding.GetBytes(params_string);
+            UTF8Encoding utf8Encoding = new UTF8Encoding();
+            byte[] postByteArray = utf8Encoding.GetBytes(params_string);
             Stream newStream = request.GetRequestStream();
             newStream.Write(postByteArray, 0, postByteArray.Length);
             newStream.Close();
@@ -347,8 +357,8 @@ namespace AndroidPrimeDeploy.Services
             request.ContentType = "application/json";
 
             // Encode The String To Byte
-            ASCIIEncoding asciiEncoding = new ASCIIEncoding();
-            byte[] postByteArray = asciiEncoding.GetBytes(params_string);
+            UTF8Encoding utf8Encoding = new UTF8Encoding();
+            byte[] postByteArray = utf8Encoding.GetBytes(params_string);
             Stream newStream = request.GetRequestStream();
             newStream.Write(postByteArray, 0, postByteArray.Length);
             newStream.Close();
@@ -471,8 +481,8 @@ namespace AndroidPrimeDeploy.Services
             request.ContentType = "application/json";
 
             // Encode The String To Byte
-            ASCIIEncoding asciiEncoding = new ASCIIEncoding();
-            byte[] postByteArray = asciiEncoding.GetBytes(params_string);
+            UTF8Encoding utf8Encoding = new UTF8Encoding();
+            byte[] postByteArray = utf8Encoding.GetBytes(params_string);
             Stream newStream = request.GetRequestStream();
             newStream.Write(postByteArray, 0, postByteArray.Length);
             newStream.Close();
@@ -519,8 +529,8 @@ namespace AndroidPrimeDeploy.Services
             request.ContentType = "application/json";
 
             // Encode The String To Byte
-            ASCIIEncoding asciiEncoding = new ASCIIEncoding();
-            byte[] postByteArray = asciiEncoding.GetBytes(params_string);
+            UTF8Encoding utf8Encoding = new UTF8Encoding();
+            byte[] postByteArray = utf8Encoding.GetBytes(params_string);
             Stream newStream = request.GetRequestStream();
             newStream.Write(postByteArray, 0, postByteArray.Length);
             newStream.Close();
@@ -605,8 +615,8 @@ namespace AndroidPrimeDeploy.Services
             request.ContentType = "application/json";
 
             // Encode The String To Byte
-            ASCIIEncoding asciiEncoding = new ASCIIEncoding();
-            byte[] postByteArray = asciiEncoding.GetBytes(params_string);
+            UTF8Encoding utf8Encoding = new UTF8Encoding();
+            byte[] postByteArray = utf8Encoding.GetBytes(params_string);
             Stream newStream = request.GetRequestStream();
             newStream.Write(postByteArray, 0, postByteArray.Length);
             newStream.Close();
@@ -650,8 +660,8 @@ namespace AndroidPrimeDeploy.Services
             request.ContentType = "application/json";
 
             // Encode The String To Byte
-            ASCIIEncoding asciiEncoding = new ASCIIEncoding();
-            byte[] postByteArray = asciiEncoding.GetBytes(params_string);
+            UTF8Encoding utf8Encoding = new UTF8Encoding();
+            byte[] postByteArray = utf8Encoding.GetBytes(params_string);
             Stream newStream = request.GetRequestStream();
             newStream.Write(postByteArray, 0, postByteArray.Length);
             newStream.Close();
@@ -696,8 +706,8 @@ namespace AndroidPrimeDeploy.Services
             request.ContentType = "application/json";
 
             // Encode The String To Byte
-            ASCIIEncoding asciiEncoding = new ASCIIEncoding();
-            byte[] postByteArray = asciiEncoding.GetBytes(params_string);
+            UTF8Encoding utf8Encoding = new UTF8Encoding();
+            byte[] postByteArray = utf8Encoding.GetBytes(params_string);
             Stream newStream = request.GetRequestStream();
             newStream.Write(postByteArray, 0, postByteArray.Length);
             newStream.Close();
@@ -742,8 +752,8 @@ namespace AndroidPrimeDeploy.Services
             request.ContentType = "application/json";
 
             // Encode The String To Byte
-            ASCIIEncoding asciiEncoding = new ASCIIEncoding();
-            byte[] postByteArray = asciiEncoding.GetBytes(params_string);
+            UTF8Encoding utf8Encoding = new UTF8Encoding();
+            byte[] postByteArray = utf8Encoding.GetBytes(params_string);
             Stream newStream = request.GetRequestStream();
             newStream.Write(postByteArray, 0, postByteArray.Length);
             newStream.Close();
@@ -788,8 +798,8 @@ namespace AndroidPrimeDeploy.Services
             request.ContentType = "application/json";
 
             // Encode The String To Byte
-            ASCIIEncoding asciiEncoding = new ASCIIEncoding();
-            byte[] postByteArray = asciiEncoding.GetBytes(params_string);
+            UTF8Encoding utf8Encoding = new UTF8Encoding();
+            byte[] postByteArray = utf8Encoding.GetBytes(params_string);
             Stream newStream = request.GetRequestStream();
             newStream.Write(postByteArray, 0, postByteArray.Length);
             newStream.Close();
@@ -877,8 +887,8 @@ namespace AndroidPrimeDeploy.Services
             request.ContentType = "application/json";
 
             // Encode The String To Byte
-            ASCIIEncoding asciiEncoding = new ASCIIEncoding();
-            byte[] postByteArray = asciiEncoding.GetBytes(params_string);
+            UTF8Encoding utf8Encoding = new UTF8Encoding();
+            byte[] postByteArray = utf8Encoding.GetBytes(params_string);
             Stream newStream = request.GetRequestStream();
             newStream.Write(postByteArray, 0, postByteArray.Length);
             newStream.Close();
@@ -923,8 +933,8 @@ namespace AndroidPrimeDeploy.Services
             request.ContentType = "application/json";
 
             // Encode The String To Byte
-            ASCIIEncoding asciiEncoding = new ASCIIEncoding();
-            byte[] postByteArray = asciiEncoding.GetBytes(params_string);
+            UTF8Encoding utf8Encoding = new UTF8Encoding();
+            byte[] postByteArray = utf8Encoding.GetBytes(params_string);
             Stream newStream = request.GetRequestStream();
             newStream.Write(postByteArray, 0, postByteArray.Length);
             newStream.Close();
@@ -969,8 +979,8 @@ namespace AndroidPrimeDeploy.Services
             request.ContentType = "application/json";
 
             // Encode The String To Byte
-            ASCIIEncoding asciiEncoding = new ASCIIEncoding();
-            byte[] postByteArray = asciiEncoding.GetBytes(params_string);
+            UTF8Encoding utf8Encoding = new UTF8Encoding();
+            byte[] postByteArray = utf8Encoding.GetBytes(params_string);
             Stream newStream = request.GetRequestStream();
             newStream.Write(postByteArray, 0, postByteArray.Length);
             newStream.Close();
@@ -1015,8 +1025,8 @@ namespace AndroidPrimeDeploy.Services
             request.ContentType = "application/json";
 
             // Encode The String To Byte
-            ASCIIEncoding asciiEncoding = new ASCIIEncoding();
-            byte[] postByteArray = asciiEncoding.GetBytes(params_string);
+            UTF8Encoding utf8Encoding = new UTF8Encoding();
+            byte[] postByteArray = utf8Encoding.GetBytes(params_string);
             Stream newStream = request.GetRequestStream();
             newStream.Write(postByteArray, 0, postByteArray.Length);
             newStream.Close();
@@ -1061,8 +1071,8 @@ namespace AndroidPrimeDeploy.Services
             request.ContentType = "application/json";
 
             // Encode The String To Byte
-            ASCIIEncoding asciiEncoding = new ASCIIEncoding();
-            byte[] postByteArray = asciiEncoding.GetBytes(params_string);
+            UTF8Encoding utf8Encoding = new UTF8Encoding();
+            byte[] postByteArray = utf8Encoding.GetBytes(params_string);
             Stream newStream = request.GetRequestStream();
             newStream.Write(postByteArray, 0, postByteArray.Length);
             newStream.Close();
@@ -1107,8 +1117,8 @@ namespace AndroidPrimeDeploy.Services
             request.ContentType = "application/json";
 
             // Encode The String To Byte
-            ASCIIEncoding asciiEncoding = new ASCIIEncoding();
-            byte[] postByteArray = asciiEncoding.GetBytes(params_string);
+            UTF8Encoding utf8Encoding = new UTF8Encoding();
+            byte[] postByteArray = utf8Encoding.GetBytes(params_string);
             Stream newStream = request.GetRequestStream();
             newStream.Write(postByteArray, 0, postByteArray.Length);
             newStream.Close();
@@ -1156,8 +1166,8 @@ namespace AndroidPrimeDeploy.Services
             request.ContentType = "application/json";
 
             // Encode The String To Byte
-            ASCIIEncoding asciiEncoding = new ASCIIEncoding();
-            byte[] postByteArray = asciiEncoding.GetBytes(params_string);
+            UTF8Encoding utf8Encoding = new UTF8Encoding();
+            byte[] postByteArray = utf8Encoding.GetBytes(params_string);
             Stream newStream = request.GetRequestStream();
             newStream.Write(postByteArray, 0, postByteArray.Length);
             newStream.Close();
@@ -1200,8 +1210,8 @@ namespace AndroidPrimeDeploy.Services
             request.ContentType = "application/json";
 
             // Encode The String To Byte
-            ASCIIEncoding asciiEncoding = new ASCIIEncoding();
-            byte[] postByteArray = asciiEncoding.GetBytes(params_string);
+            UTF8Encoding utf8Encoding = new UTF8Encoding();
+            byte[] postByteArray = utf8Encoding.GetBytes(params_string);
             Stream newStream = request.GetRequestStream();
             newStream.Write(postByteArray, 0, postByteArray.Length);
             newStream.Close();
@@ -1244,8 +1254,8 @@ namespace AndroidPrimeDeploy.Services
             request.ContentType = "application/json";
 
             // Encode The String To Byte
-            ASCIIEncoding asciiEncoding = new ASCIIEncoding();
-            byte[] postByteArray = asciiEncoding.GetBytes(params_string);
+            UTF8Encoding utf8Encoding = new UTF8Encoding();
+            byte[] postByteArray = utf8Encoding.GetBytes(params_string);
             Stream newStream = request.GetRequestStream();
             newStream.Write(postByteArray, 0, postByteArray.Length);
             newStream.Close();
@@ -1324,8 +1334,8 @@ namespace AndroidPrimeDeploy.Services
             request.ContentType = "application/json";
 
             // Encode The String To Byte
-            ASCIIEncoding asciiEncoding = new ASCIIEncoding();
-            byte[] postByteArray = asciiEncoding.GetBytes(params_string);
+            UTF8Encoding utf8Encoding = new UTF8Encoding();
+            byte[] postByteArray = utf8Encoding.GetBytes(params_string);
             Stream newStream = request.GetRequestStream();
             newStream.Write(postByteArray, 0, postByteArray.Length);
             newStream.Close();
@@ -1368,8 +1378,8 @@ namespace AndroidPrimeDeploy.Services
             request.ContentType = "application/json";
 
             // Encode The String To Byte
-            ASCIIEncoding asciiEncoding = new ASCIIEncoding();
-            byte[] postByteArray = asciiEncoding.GetBytes(params_string);
+            UTF8Encoding utf8Encoding = new UTF8Encoding();
+            byte[] postByteArray = utf8Encoding.GetBytes(params_string);
             Stream newStream = request.GetRequestStream();
             newStream.Write(postByteArray, 0, postByteArray.Length);
             newStream.Close();
@@ -1413,8 +1423,8 @@ namespace AndroidPrimeDeploy.Services
             request.ContentType = "application/json";
 
             // Encode The String To Byte
-            ASCIIEncoding asciiEncoding = new ASCIIEncoding();
-            byte[] postByteArray = asciiEncoding.GetBytes(params_string);
+            UTF8Encoding utf8Encoding = new UTF8Encoding();
+            byte[] postByteArray = utf8Encoding.GetBytes(params_string);
             Stream newStream = request.GetRequestStream();
             newStream.Write(postByteArray, 0, postByteArray.Length);
             newStream.Close();
@@ -1458,8 +1468,8 @@ namespace AndroidPrimeDeploy.Services
             request.ContentType = "application/json";
 
             // Encode The String To Byte
-            ASCIIEncoding asciiEncoding = new ASCIIEncoding();
-            byte[] postByteArray = asciiEncoding.GetBytes(params_string);
+            UTF8Encoding utf8Encoding = new UTF8Encoding();
+            byte[] postByteArray = utf8Encoding.GetBytes(params_string);
             Stream newStream = request.GetRequestStream();
             newStream.Write(postByteArray, 0, postByteArray.Length);
             newStream.Close();
@@ -1501,8 +1511,8 @@ namespace AndroidPrimeDeploy.Services
             request.ContentType = "application/json";
 
             // Encode The String To Byte
-            ASCIIEncoding asciiEncoding = new ASCIIEncoding();
-            byte[] postByteArray = asciiEncoding.GetBytes(params_string);
+            UTF8Encoding utf8Encoding = new UTF8Encoding();
+            byte[] postByteArray = utf8Encoding.GetBytes(params_string);
             Stream newStream = request.GetRequestStream();
             newStream.Write(postByteArray, 0, postByteArray.Length);
             newStream.Close();
@@ -1546,7 +1556,8 @@ namespace AndroidPrimeDeploy.Services
             WebRequest request = WebRequest.Create(request_string);
             request.Credentials = CredentialCache.DefaultCredentials;
             request.Method = method;
-			request.Timeout = -1;
+            // A Server That Stops Answering Ends The Call After 30 Seconds, As When There Is No Network
+            request.Timeout = 30000;
             return request;
         }
     }
