@@ -66,6 +66,8 @@ namespace Android.OS
     public abstract class AsyncTask<TParams, TProgress, TResult> : Java.Lang.Object
     {
         private static readonly object s_serial = new object();
+        private bool m_cancelled;
+        private bool m_done;
 
         public AsyncTask<TParams, TProgress, TResult> Execute(params TParams[] @params)
         {
@@ -93,13 +95,25 @@ namespace Android.OS
                     {
                         throw new InvalidOperationException("An error occurred while executing doInBackground()", failure);
                     }
-                    OnPostExecute(result);
+                    m_done = true;
+                    if (!m_cancelled)
+                    {
+                        OnPostExecute(result);
+                    }
                 });
                 end();
             });
             worker.IsBackground = true;
             worker.Start();
             return this;
+        }
+
+        // a cancelled task's OnPostExecute is not called; it can no longer be cancelled once that has run
+        public bool Cancel(bool mayInterruptIfRunning)
+        {
+            bool cancelled = !m_done && !m_cancelled;
+            m_cancelled = true;
+            return cancelled;
         }
 
         protected internal virtual void OnPreExecute()

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Android.OS;
 using Android.Views;
 using Android.Widget;
 using AndroidPrimeDeploy.BackgroundAPITasks;
@@ -55,6 +56,7 @@ namespace AndroidPrimeDeploy.Adapters
         readonly TextView m_Empty;
         readonly bool m_editable;
         DisplayDMA m_DMA;
+        AsyncTask<APIDMAID, Java.Lang.Void, DMALoggerNamesResult> m_LoggerNamesTask;
 
         public DMAHolder(DMAListActvity activity, View row, bool editable)
         {
@@ -87,7 +89,9 @@ namespace AndroidPrimeDeploy.Adapters
 
             if (m_editable)
             {
-                new GetDMALoggerNamesTask(this).Execute(new APIDMAID(dma.Id, DMAManger.GetInstance().TechnicianID, DMAManger.GetInstance().UserID));
+                // the lookup for the DMA this row showed before must not mark it
+                m_LoggerNamesTask?.Cancel(false);
+                m_LoggerNamesTask = new GetDMALoggerNamesTask(this).Execute(new APIDMAID(dma.Id, DMAManger.GetInstance().TechnicianID, DMAManger.GetInstance().UserID));
             }
         }
 

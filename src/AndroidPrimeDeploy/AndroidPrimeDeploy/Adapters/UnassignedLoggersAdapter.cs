@@ -72,6 +72,7 @@ namespace AndroidPrimeDeploy.Adapters
         public void RemoveItem(DisplayLogger logger)
         {
             UnassignedLoggers.Remove(logger);
+            FullList.Remove(logger);
             NotifyDataSetChanged();
         }
 

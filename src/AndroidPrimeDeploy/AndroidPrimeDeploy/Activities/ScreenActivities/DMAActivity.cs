@@ -95,7 +95,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
         {
             if (requestCode == RequestCameraPermissionID)
             {
-                if (grantResults[0] == Permission.Granted)
+                if (grantResults.Length > 0 && grantResults[0] == Permission.Granted)
                 {
                     cameraSource.Start(cameraView.Holder);
                 }
@@ -525,6 +525,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
                             cameraSource.TakePicture(null, null);
                             cameraSource.Stop();
                             CameraDialog.Dismiss();
+                            break;
                         }
                     }
                 });
