@@ -544,8 +544,7 @@ namespace AndroidPrimeDeploy.Callbacks
                     }
                     HandleConnectionStates(gatt);
                 }
-
-                if (m_connectionState == ConnectionState.TimeoutError)
+                else if (m_connectionState == ConnectionState.TimeoutError)
                 {
                   
                     HandleConnectionStates(gatt);

@@ -208,10 +208,10 @@ namespace AndroidPrimeDeploy.Tests
                 Assert.Contains("commsdelayEdit_configactivity EditText \"4\"", t.Screen);
                 t.Phone.Type("commsdelayEdit_configactivity", "25");
                 Assert.Contains("commsdelayEdit_configactivity EditText \"25\"", t.Screen);
-                // an empty delay is not a number: the app stops, as on Android
+                // an empty delay reads as 0
                 t.Phone.Type("commsdelayEdit_configactivity", "");
                 t.Phone.Click("saveConfigBtn_configactivity");
-                Assert.StartsWith("Prime Deploy has stopped: FormatException", t.Screen);
+                Assert.Contains("ConfigCommisionDelay TextView \"Commission delay: 0 min\"", t.Screen);
             }
             using (var t = TestPhone.Start())
             {

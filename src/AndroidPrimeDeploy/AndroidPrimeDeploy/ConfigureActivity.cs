@@ -141,13 +141,13 @@ namespace AndroidPrimeDeploy
             if (e.IsChecked)
             {
                 timesyncLayout.Visibility = ViewStates.Visible;
-                m_Frequency = 0f;
+                var frequencyEditText = FindViewById<EditText>(Resource.Id.frequencyEdit_configactivity);
+                float.TryParse(frequencyEditText.Text, out m_Frequency);
             }
             else
             {
                 timesyncLayout.Visibility = ViewStates.Gone;
-                var frequencyEditText = FindViewById<EditText>(Resource.Id.frequencyEdit_configactivity);
-                m_Frequency = float.Parse(frequencyEditText.Text);
+                m_Frequency = 0f;
             }
         }
 
@@ -184,12 +184,13 @@ namespace AndroidPrimeDeploy
             m_StartMinutes = int.Parse(timeArray[1]);
 
             var commisionDelayEditText = FindViewById<EditText>(Resource.Id.commsdelayEdit_configactivity);
-            m_CommDelay = int.Parse(commisionDelayEditText.Text);
+            // An Empty Box Reads As 0
+            int.TryParse(commisionDelayEditText.Text, out m_CommDelay);
 
             if (timesyncCheckBox.Checked)
             {
                 var frequencyEditText = FindViewById<EditText>(Resource.Id.frequencyEdit_configactivity);
-                m_Frequency = float.Parse(frequencyEditText.Text);
+                float.TryParse(frequencyEditText.Text, out m_Frequency);
             }
             else
             {
@@ -277,12 +278,12 @@ namespace AndroidPrimeDeploy
 
                 ConnectGatt();
             }));
+            UpdateCurrentValues();
             backgroundThread.Start();
         }
 
         private void ConnectGatt()
         {
-            UpdateCurrentValues();
             BluetoothGatt gatt = Common.SelectedBluetoothDevice.ConnectGatt(this, false, _gattCallback);
             _gattCallback.SetListener(new Gattcallback.GattResultListener(this), m_StartHours, m_StartMinutes, m_CommDelay, m_Frequency);
         }

@@ -703,7 +703,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
             provider = locationManager.GetBestProvider(locationCriteria, true);
 
 
-            if (provider != null)
+            if (provider != null && grantResults.Length > 0 && grantResults[0] == Permission.Granted)
                 locationManager.RequestLocationUpdates(provider, 0, 0, this);
         }
 
@@ -808,6 +808,10 @@ namespace AndroidPrimeDeploy.ScreenActivities
                 {
                     Common.ShowAlert("Not found", m_CurrentProgrammedSerial + " was not found", this);
                 }
+            }
+            else if (logger == null)
+            {
+                Common.ShowAlert("Not found", m_CurrentProgrammedSerial + " was not found", this);
             }
             else
             {

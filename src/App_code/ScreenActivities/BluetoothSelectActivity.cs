@@ -128,7 +128,8 @@ namespace AndroidPrimeDeploy.ScreenActivities
             {
                 case RequestLocationId:
                     {
-                        SetupBluetoothPermissionsAndScanning();
+                        if (grantResults.Length > 0 && grantResults[0] == Android.Content.PM.Permission.Granted)
+                            SetupBluetoothPermissionsAndScanning();
                     }
                     break;
             }
@@ -262,8 +263,9 @@ namespace AndroidPrimeDeploy.ScreenActivities
                 }
                 else
                 {
+                    // Bluetooth Turns On A Moment After Enable Returns, So The Scan Is Tried Again Then
                     adapter.Enable();
-                    ScanForDevices(5000);
+                    m_handler.PostDelayed(() => ScanForDevices(timeout), 1000);
                 }
             }
         }
@@ -303,7 +305,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
         {
             for (int i = 0; i < ScannedDevicesListView.ChildCount; i++)
             {
-                if (position == i)
+                if (position == i + ScannedDevicesListView.FirstVisiblePosition)
                 {
                     ScannedDevicesListView.GetChildAt(i).SetBackgroundColor(Color.ParseColor("#005387"));
                 }

@@ -44,9 +44,11 @@ namespace Android.Bluetooth
 
         public bool IsEnabled => Device.Current.BluetoothOn;
 
+        // as on Android, Bluetooth is turned on after Enable returns
         public bool Enable()
         {
-            Device.Current.BluetoothOn = true;
+            Device device = Device.Current;
+            device.Looper.Post(() => device.BluetoothOn = true);
             return true;
         }
 

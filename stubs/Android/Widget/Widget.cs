@@ -251,6 +251,9 @@ namespace Android.Widget
 
         public event EventHandler<ItemClickEventArgs> ItemClick;
 
+        // every row is a child of the list, so the first row shown is row 0
+        public int FirstVisiblePosition => 0;
+
         internal virtual void PerformItemClick(int position)
         {
             if (position < 0 || position >= ChildCount)
