@@ -41,6 +41,7 @@ namespace AndroidPrimeDeploy.Tests
         {
             using var t = AtGroup(1);
             Assert.Contains("-- dialog \"Empty Group\"", t.Screen);
+            Assert.DoesNotContain("-- dialog \"Downloading\"", t.Screen);
         }
 
         [Fact]
@@ -142,6 +143,10 @@ namespace AndroidPrimeDeploy.Tests
             t.Phone.Press("Yes");
             Assert.Contains("marker \"104\" (51.523, -0.103) squaregrayblack", t.Screen);
             Assert.True(Point(t, 104).Unavailable);
+            t.Phone.Marker("104");
+            Assert.Contains("marker \"104\" (51.523, -0.103) squareblackline", t.Screen);
+            t.Phone.Marker("104");
+            Assert.Contains("setNewPointBtn", t.Screen);
         }
 
         [Fact]
@@ -168,7 +173,7 @@ namespace AndroidPrimeDeploy.Tests
             using var t = AtGroup(0, "105");
             t.Phone.Click("deletePointBtn");
             t.Phone.Press("Yes");
-            Assert.Contains("(closed with its screen) alert \"Success\": Test point deleted", t.Screen);
+            Assert.Contains("toasts: Test point deleted", t.Screen);
             Assert.DoesNotContain("marker \"105\"", t.Screen);
             Assert.Null(Point(t, 105));
         }

@@ -604,7 +604,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
 
                     SetIconForMarker(marker, testModel.IconColor, testModel.IsSignalTestNotSurvey, true, false);
 
-                    m_map.MoveCamera(CameraUpdateFactory.NewLatLngZoom(m_positionStart, 16.0f));
+                    m_map.MoveCamera(CameraUpdateFactory.NewLatLngZoom(marker.Position, 16.0f));
 
                     NotifiedTest = "";
                 }
@@ -829,7 +829,9 @@ namespace AndroidPrimeDeploy.ScreenActivities
             }
             if (result.Success)
             {
-                SetIconForMarker(SelectedMarker, Iconcolor.Gray, true, true);
+                SignalTestModel testModel = m_AssetPoints.Find(p => p.Id == (int)SelectedMarker.Tag);
+                testModel.IconColor = Iconcolor.Gray;
+                SetIconForMarker(SelectedMarker, Iconcolor.Gray, testModel.IsSignalTestNotSurvey, true);
                 Common.ShowAlert("Test is now in process", "You will be notified when the test is completed", this);
             }
             else
@@ -857,7 +859,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
 
                 m_AssetPoints.Add(signalTestModel);
 
-                SetIconForMarker(SelectedMarker, Iconcolor.Black, signalTestModel.IsSignalTestNotSurvey, false, signalTestModel.Unavailable);
+                SetIconForMarker(SelectedMarker, Iconcolor.Black, signalTestModel.IsSignalTestNotSurvey, false, true);
 
                 CreateNewMarker(result.Id, (int)SelectedMarker.Tag, position, signalTestModel.Address, signalTestModel.IsSignalTestNotSurvey);
 
@@ -879,6 +881,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
 
             if (result.Success)
             {
+                m_AssetPoints.Find(p => p.Id == (int)SelectedMarker.Tag).Unavailable = true;
                 SetIconForMarker(SelectedMarker, Iconcolor.Black, isSignalnotSurvey, true, true);
             }
             else
@@ -897,7 +900,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
 
             if (result.Success)
             {
-                Common.ShowAlert("Success", "Test point deleted", this);
+                Toast.MakeText(this, "Test point deleted", ToastLength.Long).Show();
                 Recreate();
             }
             else
@@ -908,6 +911,8 @@ namespace AndroidPrimeDeploy.ScreenActivities
 
         internal void GetAllPointsUIUpdate(SignalTestsResult result)
         {
+            m_ProgressDialog.Dismiss();
+
             if (result.NoNetwork)
             {
                 Common.ShowNoNetworkAlertMessage(this, false);
@@ -942,7 +947,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
 
                 m_positionStart = FindMapLocation();
 
-                if(m_positionStart == new LatLng(0,0))
+                if(m_positionStart.Latitude == 0 && m_positionStart.Longitude == 0)
                 {
                     return;
                 }
@@ -954,8 +959,6 @@ namespace AndroidPrimeDeploy.ScreenActivities
                 NotifiedTest = this.Intent.GetStringExtra("SelectedTest");
 
                 SetUpNotifiedTest();
-
-                m_ProgressDialog.Dismiss();
             }
             else
             {

@@ -23,6 +23,10 @@ namespace AndroidPrimeDeploy.Services
 
         public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
         {
+            // A Load Already Running Answers This Request Too
+            if (backgroundThread != null && backgroundThread.IsAlive)
+                return StartCommandResult.Sticky;
+
             backgroundThread = new Thread(LoadUnassingedLoggers);
             backgroundThread.Start();
             return StartCommandResult.Sticky;
