@@ -48,6 +48,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
         LinearLayout searchLayout;
         LinearLayout loggerButtonLayout;
         const int RequestLocationId = 0;
+        const int RequestGPSLocationId = 1;
         Dialog m_ProgressDialog;
         TextView DraggedTextView;
         public static readonly int PickImageId = 1000;
@@ -102,7 +103,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
         {
             m_positionStart = FindMapLocation();
             // Moving CameraPosition to given coordinates 
-            if (m_positionStart == new LatLng(0, 0))
+            if (m_positionStart.Latitude == 0 && m_positionStart.Longitude == 0)
             {
                 return;
             }
@@ -230,6 +231,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
             else if (e.Event.Action == DragAction.Exited)
             {
                 DraggedTextView.SetBackgroundColor(Android.Graphics.Color.White);
+                DraggedTextView.LongClick -= TextView_LongClick;
                 DraggedTextView.LongClick += TextView_LongClick;
                 mapLayout.Invalidate();
             }
@@ -519,7 +521,10 @@ namespace AndroidPrimeDeploy.ScreenActivities
                             Android.Manifest.Permission.AccessCoarseLocation,
                             Android.Manifest.Permission.AccessFineLocation
                     };
-                    RequestPermissions(permissions, RequestLocationId);
+                    // GPS Is Asked For Again Once The Permission Is Granted
+                    RequestPermissions(permissions, RequestGPSLocationId);
+                    m_ProgressDialog.Dismiss();
+                    return;
                 }
             }
 
@@ -644,7 +649,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
         {
             if (requestCode == RequestLocationId)
             {
-                if (grantResults[0] == Permission.Granted)
+                if (grantResults.Length > 0 && grantResults[0] == Permission.Granted)
                 {
                     PositionMarkersAndAddMapFunctionality();
                 }
@@ -655,10 +660,14 @@ namespace AndroidPrimeDeploy.ScreenActivities
             }
             if (requestCode == CameraPermission)
             {
-                if (grantResults[0] == Permission.Granted)
+                if (grantResults.Length > 0 && grantResults[0] == Permission.Granted)
                 {
                     CapturePicture();
                 }
+            }
+            if (requestCode == RequestGPSLocationId && grantResults.Length > 0 && grantResults[0] == Permission.Granted)
+            {
+                SetGPSBtn_Click(this, EventArgs.Empty);
             }
         }
 
@@ -680,7 +689,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
 
                         // Ok by that stage the user has affirmed
 
-                        Stream input = ContentResolver.OpenInputStream(data.Data);
+                        using Stream input = ContentResolver.OpenInputStream(data.Data);
                         byte[] imageBytes;
                         using (var streamReader = new MemoryStream())
                         {
@@ -720,7 +729,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
                     {
                         var file = new Java.IO.File(currentPhotoPath);
                         var uri = Android.Net.Uri.FromFile(file);
-                        Stream input = ContentResolver.OpenInputStream(uri);
+                        using Stream input = ContentResolver.OpenInputStream(uri);
                         byte[] imageBytes;
                         using (var streamReader = new MemoryStream())
                         {

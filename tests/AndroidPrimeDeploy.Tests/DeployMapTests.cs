@@ -164,6 +164,12 @@ namespace AndroidPrimeDeploy.Tests
             t.Phone.Marker("A1B2C4");
             t.Phone.Click("ViewImageBtn");
             Assert.Contains("-- dialog \"No picture available\"", t.Screen);
+            t.Phone.Press("Ok");
+
+            t.Phone.Marker("A1B2C3");
+            t.StopServer();
+            t.Phone.Click("ViewImageBtn");
+            Assert.Contains("-- dialog \"No network connection\"", t.Screen);
         }
 
         [Fact]

@@ -150,6 +150,20 @@ namespace AndroidPrimeDeploy.Tests
             t.Phone.Click("AddNoteBtn");
             Assert.Contains("noteslist RecyclerView\n    noteContentText TextView \"Vanne remplacée\"\n    noteAuthorText TextView \"alice\"", t.Screen);
             Assert.Contains(t.Server.State.Notes, n => n.ParentId == 1001 && n.Content == "Vanne remplacée");
+
+            // notes that could not be loaded: a note is still added
+            t.Phone.Click("BackBtn_notes");
+            var logger = t.Server.State.Loggers.Single(l => l.Id == 1001);
+            var user = logger.UserID;
+            logger.UserID = default;
+            t.Phone.Click("LoggerNoteButton");
+            Assert.Contains("-- dialog \"Could not get notes for this logger\"", t.Screen);
+            t.Phone.Press("Ok");
+            logger.UserID = user;
+            t.Phone.Type("AddNotesEdit", "Lid refitted");
+            t.Phone.Click("AddNoteBtn");
+            Assert.Contains("== LoggerNotesActvity", t.Screen);
+            Assert.Contains(t.Server.State.Notes, n => n.ParentId == 1001 && n.Content == "Lid refitted");
         }
 
         [Fact]

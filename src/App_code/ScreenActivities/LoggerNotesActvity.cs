@@ -170,7 +170,8 @@ namespace AndroidPrimeDeploy.ScreenActivities
             if (result.Id != 0)
             {
                 model.Id = result.Id;
-                m_NotesListadapter.AddNote(model);
+                // The Notes Were Not Loaded: The Note Is Kept, Refresh Lists It
+                m_NotesListadapter?.AddNote(model);
                 nologgers.Visibility = ViewStates.Gone;
                 //hide keyboard to view notes 
                 InputMethodManager inputManager = (InputMethodManager)GetSystemService(Context.InputMethodService);

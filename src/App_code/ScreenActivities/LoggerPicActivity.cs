@@ -18,17 +18,9 @@ namespace AndroidPrimeDeploy.ScreenActivities
 
 			var imageview = FindViewById<ImageView>(Resource.Id.loggerImageView);
 			var urlAddress = Intent.GetStringExtra("Address");
-			Bitmap ImageFile = null;
 
-			using (var webClient = new WebClient())
-			{
-				var imageBytes = webClient.DownloadData(urlAddress);
-				if (imageBytes != null && imageBytes.Length > 0)
-				{
-					ImageFile = BitmapFactory.DecodeByteArray(imageBytes, 0, imageBytes.Length);
-					imageview.SetImageBitmap(ImageFile);
-				}
-			}
+			// The Picture Is Downloaded Off The UI Thread
+			new DownloadPictureTask(this, imageview).Execute(urlAddress);
 
 			var CloseBtn = FindViewById<ImageButton>(Resource.Id.CloseBtn);
 			CloseBtn.Click += CloseBtn_Click;
@@ -37,6 +29,52 @@ namespace AndroidPrimeDeploy.ScreenActivities
         private void CloseBtn_Click(object sender, System.EventArgs e)
         {
             this.Finish();
+        }
+
+        private class DownloadPictureTask : AsyncTask<string, Java.Lang.Void, byte[]>
+        {
+            private Activity m_activity;
+            private ImageView m_imageview;
+            private bool m_NoNetwork;
+
+            public DownloadPictureTask(Activity activity, ImageView imageview)
+            {
+                m_activity = activity;
+                m_imageview = imageview;
+            }
+
+            protected override byte[] RunInBackground(params string[] @params)
+            {
+                try
+                {
+                    using (var webClient = new WebClient())
+                    {
+                        return webClient.DownloadData(@params[0]);
+                    }
+                }
+                catch (WebException)
+                {
+                    m_NoNetwork = true;
+                }
+
+                return null;
+            }
+
+            protected override void OnPostExecute(byte[] imageBytes)
+            {
+                base.OnPostExecute(imageBytes);
+                if (m_NoNetwork)
+                {
+                    Services.Common.ShowNoNetworkAlertMessage(m_activity, false);
+                    return;
+                }
+
+                if (imageBytes != null && imageBytes.Length > 0)
+                {
+                    Bitmap ImageFile = BitmapFactory.DecodeByteArray(imageBytes, 0, imageBytes.Length);
+                    m_imageview.SetImageBitmap(ImageFile);
+                }
+            }
         }
     }
 }

@@ -97,6 +97,8 @@ namespace Android.Support.V7.Widget
 {
     public class RecyclerView : ViewGroup
     {
+        public const int NoPosition = -1;
+
         private Adapter m_adapter;
 
         public RecyclerView(Context context) : base(context)

@@ -28,7 +28,14 @@ namespace AndroidPrimeDeploy.Adapters
         {
             View row = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.noteitem, parent, false);
             NoteViewHolder holder = new NoteViewHolder(row);
-            holder.DeleteButton.Click += (sender, e) => m_activity.DeleteNote(m_notes[holder.AdapterPosition].Id);
+            holder.DeleteButton.Click += (sender, e) =>
+            {
+                // a row on its way out has no position
+                if (holder.AdapterPosition != RecyclerView.NoPosition)
+                {
+                    m_activity.DeleteNote(m_notes[holder.AdapterPosition].Id);
+                }
+            };
             return holder;
         }
 
