@@ -521,7 +521,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
                             Android.Manifest.Permission.AccessCoarseLocation,
                             Android.Manifest.Permission.AccessFineLocation
                     };
-                    // GPS Is Asked For Again Once The Permission Is Granted
+                    // GPS is asked for again once the permission is granted
                     RequestPermissions(permissions, RequestGPSLocationId);
                     m_ProgressDialog.Dismiss();
                     return;

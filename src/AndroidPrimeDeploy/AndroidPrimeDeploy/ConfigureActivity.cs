@@ -184,7 +184,7 @@ namespace AndroidPrimeDeploy
             m_StartMinutes = int.Parse(timeArray[1]);
 
             var commisionDelayEditText = FindViewById<EditText>(Resource.Id.commsdelayEdit_configactivity);
-            // An Empty Box Reads As 0
+            //an empty box reads as 0
             int.TryParse(commisionDelayEditText.Text, out m_CommDelay);
 
             if (timesyncCheckBox.Checked)

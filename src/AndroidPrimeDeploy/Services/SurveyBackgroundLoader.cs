@@ -22,7 +22,7 @@ namespace AndroidPrimeDeploy.Services
 
         public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
         {
-            // A Load Already Running Answers This Request Too
+            // a load already running answers this request too
             if (backgroundThread != null && backgroundThread.IsAlive)
                 return StartCommandResult.Sticky;
 

@@ -263,7 +263,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
                 }
                 else
                 {
-                    // Bluetooth Turns On A Moment After Enable Returns, So The Scan Is Tried Again Then
+                    //bluetooth turns on a moment after enable returns, so the scan is tried again then
                     adapter.Enable();
                     m_handler.PostDelayed(() => ScanForDevices(timeout), 1000);
                 }

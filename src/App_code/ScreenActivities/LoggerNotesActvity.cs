@@ -170,7 +170,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
             if (result.Id != 0)
             {
                 model.Id = result.Id;
-                // The Notes Were Not Loaded: The Note Is Kept, Refresh Lists It
+                //the notes were not loaded: the note is kept, refresh lists it
                 m_NotesListadapter?.AddNote(model);
                 nologgers.Visibility = ViewStates.Gone;
                 //hide keyboard to view notes 

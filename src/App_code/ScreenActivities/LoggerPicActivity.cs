@@ -19,7 +19,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
 			var imageview = FindViewById<ImageView>(Resource.Id.loggerImageView);
 			var urlAddress = Intent.GetStringExtra("Address");
 
-			// The Picture Is Downloaded Off The UI Thread
+			// The picture is downloaded off the UI thread
 			new DownloadPictureTask(this, imageview).Execute(urlAddress);
 
 			var CloseBtn = FindViewById<ImageButton>(Resource.Id.CloseBtn);
