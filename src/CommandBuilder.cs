@@ -47,7 +47,7 @@ namespace AndroidPrimeDeploy
                     DateTime now = DateTime.UtcNow;
                     return new List<byte> { (byte)(now.Year - 2000), (byte)now.Month, (byte)now.Day, (byte)now.Hour, (byte)now.Minute, (byte)now.Second };
                 case Constants.COM_COMMAND_USER_CONFIG_WRITE:
-                    int epochLength = phocus ? Constants.EpochLengthPhocus : Constants.EpcohLengthEnigma;
+                    int epochLength = phocus ? Constants.EpochLengthPhocus : Constants.EpochLengthEnigma;
                     return new List<byte>
                     {
                         phocus ? Constants.MaxEpochPerDayPhocus : Constants.MaxEpochPerDayEnigma,
@@ -98,7 +98,7 @@ namespace AndroidPrimeDeploy
         // "/name.txt"
         private static List<byte> FileName(params byte[] letters)
         {
-            List<byte> name = new List<byte> { Constants.backslash };
+            List<byte> name = new List<byte> { Constants.slash };
             name.AddRange(letters);
             name.AddRange(new[] { Constants.dot, Constants.t, Constants.x, Constants.t });
             return name;

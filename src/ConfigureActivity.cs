@@ -48,7 +48,7 @@ namespace AndroidPrimeDeploy
 
         private LocationManager locationManager;
         private EditText commisionDelayEdit;
-        private EditText frequenctEdit;
+        private EditText frequencyEdit;
 
         private Thread backgroundThread;
         private TimePickerDialog timepickerDialog;
@@ -75,7 +75,7 @@ namespace AndroidPrimeDeploy
             gpsMessageTextView = FindViewById<TextView>(Resource.Id.gps_configactivity);
             commisionDelayEdit = FindViewById<EditText>(Resource.Id.commsdelayEdit_configactivity);
             var deviceSelectedDetailsText = FindViewById<TextView>(Resource.Id.txtDeviceSelected_configactivity);
-            frequenctEdit = FindViewById<EditText>(Resource.Id.frequencyEdit_configactivity);
+            frequencyEdit = FindViewById<EditText>(Resource.Id.frequencyEdit_configactivity);
             StartTimeEdit = FindViewById<EditText>(Resource.Id.startTimeEdit_configactivity);
             var saveConfigBtn = FindViewById<Button>(Resource.Id.saveConfigBtn_configactivity);
             timesyncLayout = FindViewById<LinearLayout>(Resource.Id.timesyncLayout_configactivity);
@@ -115,7 +115,7 @@ namespace AndroidPrimeDeploy
         private void PopulateTextBoxes()
         {
             commisionDelayEdit.Text = m_CommDelay.ToString();
-            frequenctEdit.Text = m_Frequency.ToString();
+            frequencyEdit.Text = m_Frequency.ToString();
             string hour = m_StartHours.ToString();
             if(m_StartHours < 10)
             {

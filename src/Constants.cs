@@ -74,7 +74,7 @@ namespace AndroidPrimeDeploy
         public const byte z = 0x7A;
 
         public const byte dot = 0x2E;
-        public const byte backslash = 0x2F;
+        public const byte slash = 0x2F;
 
         public const byte report_type = 0x50;
 
@@ -82,7 +82,7 @@ namespace AndroidPrimeDeploy
         public const byte MaxEpochPerDayEnigma = 0x03;
 
         public const int EpochLengthPhocus = 0x384;
-        public const int EpcohLengthEnigma = 0xA8C;
+        public const int EpochLengthEnigma = 0xA8C;
 
         public const byte NoiseSecondsPhocus = 0x0A;
         public const byte NoiseSecondsEnigma = 0x0F;

@@ -36,13 +36,13 @@ namespace AndroidPrimeDeploy
 				m_technicianName = value;
 			}
 		}
-		// Before works for the logged in technician
+		// the DMAs for the logged in technician
 		public List<DisplayDMA> DMAsForCurrentTechnician {
 			get { return m_AllDMAS; }
 			private set { m_AllDMAS = value; }
 		}
 		// the surveys for the logged in technician
-		public List<DisplayDMA> SurveyssForCurrentTechnician
+		public List<DisplayDMA> SurveysForCurrentTechnician
         {
 			get { return m_Surveys; }
 			private set { m_Surveys = value; }

@@ -25,7 +25,7 @@ namespace AndroidPrimeDeploy
 			return sInstance;
 		}
 
-		public void LoadUnassignedloggers(Guid TechID)
+		public void LoadUnassignedLoggers(Guid TechID)
         {
 			m_UnassignedLoggers = APIService.GetUndeployedLoggers(TechID);
 		}

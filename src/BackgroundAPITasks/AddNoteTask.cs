@@ -35,7 +35,7 @@ namespace AndroidPrimeDeploy.BackgroundAPITasks
         protected override void OnPostExecute(IDResult result)
         {
             base.OnPostExecute(result);
-            m_activity.AddnotesUIUpdate(result, m_model);
+            m_activity.AddNotesUIUpdate(result, m_model);
         }
         
     }

@@ -34,7 +34,7 @@ namespace AndroidPrimeDeploy.BackgroundAPITasks
         protected override void OnPostExecute(Result result)
         {
             base.OnPostExecute(result);
-            m_activity.DeleteLoggerUIUpdate(result, NoteID);
+            m_activity.DeleteNoteUIUpdate(result, NoteID);
         }
     }
 }

@@ -8,11 +8,11 @@ namespace AndroidPrimeDeploy.BackgroundAPITasks
     public class EmailTask : AsyncTask<EmailModel, Java.Lang.Void, Result>
     {
         DMAListActvity m_activity;
-        string m_serial;
-        public EmailTask(DMAListActvity activity, string serial)
+        string m_dmaName;
+        public EmailTask(DMAListActvity activity, string dmaName)
         {
             m_activity = activity;
-            m_serial = serial;
+            m_dmaName = dmaName;
         }
         protected override Result RunInBackground(params EmailModel[] @params)
         {
@@ -30,7 +30,7 @@ namespace AndroidPrimeDeploy.BackgroundAPITasks
         }
         protected override void OnPostExecute(Result result)
         {
-            m_activity.PostEmail(result, m_serial);
+            m_activity.PostEmail(result, m_dmaName);
         }
     }
 }

@@ -11,7 +11,7 @@ namespace AndroidPrimeDeploy.BackgroundAPITasks
 {
     public class DMALoggerNamesResult
     {
-        public List<DisplayLogger> DMAWithLoggers { get; set; }
+        public List<DisplayLogger> Loggers { get; set; }
         public bool NoNetwork { get; set; }
         public bool FailedToLoadLoggers { get; set; }
     }
@@ -21,16 +21,16 @@ namespace AndroidPrimeDeploy.BackgroundAPITasks
         private DMAActivity m_activity;
         private APIDMAID m_dma;
         private Dialog m_ProgressDialog;
-        private DMAHolder m_listAdapter;
+        private DMAHolder m_holder;
 
         public GetDMALoggerNamesTask(DMAActivity activity)
         {
             m_activity = activity;
         }
 
-        public GetDMALoggerNamesTask(DMAHolder listAdapter)
+        public GetDMALoggerNamesTask(DMAHolder holder)
         {
-            m_listAdapter = listAdapter;
+            m_holder = holder;
         }
 
         protected override DMALoggerNamesResult RunInBackground(params APIDMAID[] @params)
@@ -41,9 +41,9 @@ namespace AndroidPrimeDeploy.BackgroundAPITasks
 
             try
             {
-                result.DMAWithLoggers = APIService.GetLoggerNamesForDMA(m_dma);
+                result.Loggers = APIService.GetLoggerNamesForDMA(m_dma);
 
-                if (result.DMAWithLoggers == null)
+                if (result.Loggers == null)
                 {
                     result.FailedToLoadLoggers = true;
                 }
@@ -80,17 +80,17 @@ namespace AndroidPrimeDeploy.BackgroundAPITasks
                 m_ProgressDialog.Dismiss();
                 m_activity.PostDMALoaded(result);
             }
-            else if(m_listAdapter != null)
+            else if(m_holder != null)
             {
-                if(result.DMAWithLoggers != null)
+                if(result.Loggers != null)
                 {
-                    if(result.DMAWithLoggers.Count > 0)
+                    if(result.Loggers.Count > 0)
                     {
-                        m_listAdapter.PostGetNumLoggers(false);
+                        m_holder.PostGetNumLoggers(false);
                     }
                     else
                     {
-                        m_listAdapter.PostGetNumLoggers(true);
+                        m_holder.PostGetNumLoggers(true);
                     }
                 }
             }

@@ -41,7 +41,7 @@ namespace AndroidPrimeDeploy.BackgroundAPITasks
         protected override void OnPostExecute(NotesResult result)
         {
             base.OnPostExecute(result);
-            m_activity.GetLoggerupdate(result);
+            m_activity.GetNotesUIUpdate(result);
             
         }
     }

@@ -47,18 +47,18 @@ namespace AndroidPrimeDeploy.Callbacks
               
             }
 
-            public void Failure(string ErrorMesage)
+            public void Failure(string ErrorMessage)
             {
                 var type = m_context.GetType();
                 if (type == typeof(ScreenActivities.ProgramActivity))
                 {
                     var cntxt = m_context as ScreenActivities.ProgramActivity;
-                    cntxt.SetErrorMessage(ErrorMesage);
+                    cntxt.SetErrorMessage(ErrorMessage);
                 }
                 else if (type == typeof(ConfigureActivity))
                 {
                     var cntxt = m_context as ConfigureActivity;
-                    cntxt.SetErrorMessage(ErrorMesage);
+                    cntxt.SetErrorMessage(ErrorMessage);
                 }
             }
 
@@ -181,7 +181,7 @@ namespace AndroidPrimeDeploy.Callbacks
             base.OnConnectionStateChange(gatt, status, newState);
         }
 
-        private void ConnectioTimer_Elapsed(object sender, ElapsedEventArgs e)
+        private void ConnectionTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
 
             connectionTimeOut.Enabled = false;
@@ -343,8 +343,8 @@ namespace AndroidPrimeDeploy.Callbacks
             try
             {
                 var service = gatt.GetService(Constants.SERVICE_UUID);
-                var indicationCharacterisitc = service.GetCharacteristic(Constants.DATA_CHARACTERISTIC);
-                gatt.SetCharacteristicNotification(indicationCharacterisitc, true);
+                var indicationCharacteristic = service.GetCharacteristic(Constants.DATA_CHARACTERISTIC);
+                gatt.SetCharacteristicNotification(indicationCharacteristic, true);
                 var mCD = m_modelData;
 
                
@@ -402,11 +402,11 @@ namespace AndroidPrimeDeploy.Callbacks
 
                 var command = CommandBuilder.BuildUpCommand(m_CurrentCommand, mCD, e, CurrentLoggerType);
                 m_resultListener.MessageView("Sending " + Constants.GetCommandText(m_CurrentCommand));
-                indicationCharacterisitc.SetValue(command);
+                indicationCharacteristic.SetValue(command);
                
                 System.Console.WriteLine("Write data");
               
-                gatt.WriteCharacteristic(indicationCharacterisitc);
+                gatt.WriteCharacteristic(indicationCharacteristic);
                 Thread.Sleep(200);
             }
             catch (Exception)
@@ -417,15 +417,15 @@ namespace AndroidPrimeDeploy.Callbacks
         private void SetUpWriteCredits(BluetoothGatt gatt)
         {
             var service = gatt.GetService(Constants.SERVICE_UUID);
-            var indicationCharacterisitc = service.GetCharacteristic(Constants.DATA_CREDIT_CHARACTERISTIC);
-            gatt.SetCharacteristicNotification(indicationCharacterisitc, true);
+            var indicationCharacteristic = service.GetCharacteristic(Constants.DATA_CREDIT_CHARACTERISTIC);
+            gatt.SetCharacteristicNotification(indicationCharacteristic, true);
 
             int credits = 1;
 
             byte[] value = new byte[1];
             value[0] = (byte)(credits & 0xFF);
-            indicationCharacterisitc.SetValue(value);
-            gatt.WriteCharacteristic(indicationCharacterisitc);
+            indicationCharacteristic.SetValue(value);
+            gatt.WriteCharacteristic(indicationCharacteristic);
             System.Console.WriteLine("Write credit");
         }
 
@@ -433,13 +433,13 @@ namespace AndroidPrimeDeploy.Callbacks
         {
             System.Console.WriteLine("Send notification value for data transfer");
             var service = gatt.GetService(Constants.SERVICE_UUID);
-            var indicationCharacterisitc = service.GetCharacteristic(Constants.UART_TX_UUID);
-            gatt.SetCharacteristicNotification(indicationCharacterisitc, true);
+            var indicationCharacteristic = service.GetCharacteristic(Constants.UART_TX_UUID);
+            gatt.SetCharacteristicNotification(indicationCharacteristic, true);
 
-            indicationCharacterisitc.WriteType = GattWriteType.Default;
+            indicationCharacteristic.WriteType = GattWriteType.Default;
 
             BluetoothGattDescriptor descriptor =
-                indicationCharacterisitc.GetDescriptor(Constants.CLIENT_CHARACTERISTIC_CONFIG_UUID);
+                indicationCharacteristic.GetDescriptor(Constants.CLIENT_CHARACTERISTIC_CONFIG_UUID);
             
             IList<byte> val = BluetoothGattDescriptor.EnableNotificationValue;
 
@@ -453,12 +453,12 @@ namespace AndroidPrimeDeploy.Callbacks
         {
             System.Console.WriteLine("Send indication value for data credit transfer");
             var service = gatt.GetService(Constants.SERVICE_UUID);
-            var indicationCharacterisitc = service.GetCharacteristic(Constants.UART_TX_CREDITS_UUID);
-            gatt.SetCharacteristicNotification(indicationCharacterisitc, true);
+            var indicationCharacteristic = service.GetCharacteristic(Constants.UART_TX_CREDITS_UUID);
+            gatt.SetCharacteristicNotification(indicationCharacteristic, true);
 
-            indicationCharacterisitc.WriteType = GattWriteType.Default;
+            indicationCharacteristic.WriteType = GattWriteType.Default;
 
-            BluetoothGattDescriptor descriptor = indicationCharacterisitc.GetDescriptor(Constants.CLIENT_CHARACTERISTIC_CONFIG_UUID);
+            BluetoothGattDescriptor descriptor = indicationCharacteristic.GetDescriptor(Constants.CLIENT_CHARACTERISTIC_CONFIG_UUID);
             
             IList<byte> val  = BluetoothGattDescriptor.EnableIndicationValue;
 

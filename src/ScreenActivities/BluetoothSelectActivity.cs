@@ -72,12 +72,12 @@ namespace AndroidPrimeDeploy.ScreenActivities
             {
                 if (CheckSelfPermission(Android.Manifest.Permission.AccessFineLocation) != Android.Content.PM.Permission.Granted)
                 {
-                    string[] PERMISSIONS_STORAGE = {
+                    string[] PermissionsLocation = {
                         Android.Manifest.Permission.AccessCoarseLocation,
                         Android.Manifest.Permission.AccessFineLocation
                     };
 
-                    RequestPermissions(PERMISSIONS_STORAGE, RequestLocationId);
+                    RequestPermissions(PermissionsLocation, RequestLocationId);
                 }
                 else
                 {

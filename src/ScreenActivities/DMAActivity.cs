@@ -51,7 +51,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
         Dialog CameraDialog;
         bool bigscreen = false;
 
-        LoggerLoadedReceiver loggersLoadedReceiiver = new LoggerLoadedReceiver();
+        LoggerLoadedReceiver loggersLoadedReceiver = new LoggerLoadedReceiver();
 
         AndroidPrimeDeploy.Data_Models.FoundLogger foundLogger;
         protected override void OnCreate(Bundle savedInstanceState)
@@ -70,7 +70,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
             /**
            * Register broadcast reciever for loggers loaded
            */
-            RegisterReceiver(loggersLoadedReceiiver, new IntentFilter("AndroidPrimeDeploy.LoadedLoggers"));
+            RegisterReceiver(loggersLoadedReceiver, new IntentFilter("AndroidPrimeDeploy.LoadedLoggers"));
 
             SetUpEvents();
             LoadLoggersForDMA();
@@ -225,12 +225,12 @@ namespace AndroidPrimeDeploy.ScreenActivities
 
         void AddSerialToDMA()
         {
-            var editText1 = FindViewById<EditText>(Resource.Id.logserialnum);
+            var serialInput = FindViewById<EditText>(Resource.Id.logserialnum);
             string message = "Selected serials will be added to " + m_DMAName;
 
-            if (editText1.Text != null && editText1.Text != "")
+            if (serialInput.Text != null && serialInput.Text != "")
             {
-                message = "" + editText1.Text + " will be added to " + m_DMAName + "?";
+                message = "" + serialInput.Text + " will be added to " + m_DMAName + "?";
             }
 
             Android.App.AlertDialog.Builder alert = new Android.App.AlertDialog.Builder(this, 0);
@@ -301,7 +301,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
             addserialbtn.Click += AddSerialToDMAButton_Click;
 
             Button addserialnextbtn = FindViewById<Button>(Resource.Id.addserialtomultiplegroups);
-            addserialnextbtn.Click += AddSerialToDMAButton1_Click;
+            addserialnextbtn.Click += AddSerialNextButton_Click;
 
             m_progress = FindViewById<ProgressBar>(Resource.Id.progressBar1);
 
@@ -349,7 +349,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
             StartActivity(dashboard);
         }
 
-        void AddSerialToDMAButton1_Click(object sender, EventArgs e)
+        void AddSerialNextButton_Click(object sender, EventArgs e)
         {
             AddSerialToDMA();
         }
@@ -627,7 +627,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
                 Common.ShowNoNetworkAlertMessage(this, false);
                 return;
             }
-            if (dma.FailedToLoadLoggers || dma.DMAWithLoggers == null)
+            if (dma.FailedToLoadLoggers || dma.Loggers == null)
             {
                 Common.ShowAlert("Failed to load loggers", "Something went wrong while trying to load loggers. Check if the technician has the correct DMA assigned", this);
                 return;
@@ -635,17 +635,17 @@ namespace AndroidPrimeDeploy.ScreenActivities
             listView = (ListView)FindViewById<ListView>(Resource.Id.loggerlistname);
             listView.ChoiceMode = ChoiceMode.Single;
 
-            if (dma.DMAWithLoggers.Count > 0)
+            if (dma.Loggers.Count > 0)
             {
                 //order loggers by name
-                List<DisplayLogger> loggers = dma.DMAWithLoggers;
+                List<DisplayLogger> loggers = dma.Loggers;
                 loggers = loggers.OrderBy(p => p.Name).ToList();
 
                 m_serialsAdapter = new SerialsAdapter(this, loggers, m_DMAID);
                 listView.Adapter = m_serialsAdapter;
 
                 //Update title
-                ActionBar.Subtitle = "Number of loggers: " + dma.DMAWithLoggers.Count;
+                ActionBar.Subtitle = "Number of loggers: " + dma.Loggers.Count;
                 return;
             }
             m_serialsAdapter = new SerialsAdapter(this, new List<DisplayLogger>(), m_DMAID);

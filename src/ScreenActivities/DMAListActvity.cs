@@ -50,7 +50,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
         // the DMAs (or survey groups) this screen lists, as the manager holds them
         List<DisplayDMA> ShownDMAs
         {
-            get { return m_JustSurveys ? DMAManger.GetInstance().SurveyssForCurrentTechnician : DMAManger.GetInstance().DMAsForCurrentTechnician; }
+            get { return m_JustSurveys ? DMAManger.GetInstance().SurveysForCurrentTechnician : DMAManger.GetInstance().DMAsForCurrentTechnician; }
         }
 
         void DMAListView_ItemClick(object sender, AdapterView.ItemClickEventArgs e)
@@ -191,11 +191,11 @@ namespace AndroidPrimeDeploy.ScreenActivities
             LoadDMAListView(true);
         }
 
-        internal void PostEmail(Result result, string serial)
+        internal void PostEmail(Result result, string dmaName)
         {
             if (!ShowFailure(result.NoNetwork, result.Success, "Failed to send email"))
             {
-                Common.ShowAlert("Email sent", serial + " was emailed", this);
+                Common.ShowAlert("Email sent", dmaName + " was emailed", this);
             }
         }
     }

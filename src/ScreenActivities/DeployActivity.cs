@@ -554,10 +554,10 @@ namespace AndroidPrimeDeploy.ScreenActivities
             InputMethodManager imm = (InputMethodManager)GetSystemService(Context.InputMethodService);
             imm.HideSoftInputFromWindow(CurrentFocus.WindowToken, 0);
 
-            Marker selectedMarker = MapMarkers.Find(p => p.Title == SerialNum.Text);
-            if (selectedMarker != null)
+            Marker foundMarker = MapMarkers.Find(p => p.Title == SerialNum.Text);
+            if (foundMarker != null)
             {
-                SetMarkerAsSelected(selectedMarker);
+                SetMarkerAsSelected(foundMarker);
             }
             else
             {
@@ -691,10 +691,10 @@ namespace AndroidPrimeDeploy.ScreenActivities
 
                         using Stream input = ContentResolver.OpenInputStream(data.Data);
                         byte[] imageBytes;
-                        using (var streamReader = new MemoryStream())
+                        using (var memoryStream = new MemoryStream())
                         {
-                            input.CopyTo(streamReader);
-                            imageBytes = streamReader.ToArray();
+                            input.CopyTo(memoryStream);
+                            imageBytes = memoryStream.ToArray();
                         }
 
                         UploadImageModel image = new UploadImageModel
@@ -731,10 +731,10 @@ namespace AndroidPrimeDeploy.ScreenActivities
                         var uri = Android.Net.Uri.FromFile(file);
                         using Stream input = ContentResolver.OpenInputStream(uri);
                         byte[] imageBytes;
-                        using (var streamReader = new MemoryStream())
+                        using (var memoryStream = new MemoryStream())
                         {
-                            input.CopyTo(streamReader);
-                            imageBytes = streamReader.ToArray();
+                            input.CopyTo(memoryStream);
+                            imageBytes = memoryStream.ToArray();
                         }
 
                         UploadImageModel image = new UploadImageModel

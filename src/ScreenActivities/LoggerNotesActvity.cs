@@ -22,11 +22,11 @@ namespace AndroidPrimeDeploy.ScreenActivities
     public class LoggerNotesActvity : Activity
     {
         RecyclerView m_NotesView;
-        NotesAdapter m_NotesListadapter;
+        NotesAdapter m_NotesListAdapter;
         EditText NotesContentEdit;
         int LoggerID;
         int m_DMAID;
-        TextView nologgers;
+        TextView noNotesText;
 
         protected override void OnCreate(Bundle savedInstanceState)
         {
@@ -57,7 +57,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
 
         void SetUpEvents()
         {
-            nologgers = FindViewById<TextView>(Resource.Id.noNotesText);
+            noNotesText = FindViewById<TextView>(Resource.Id.noNotesText);
             var addNoteBtn = FindViewById<ImageButton>(Resource.Id.AddNoteBtn);
             addNoteBtn.Click += AddNotesButton_Click;
 
@@ -141,7 +141,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
 
         }
 
-        internal void DeleteLoggerUIUpdate(BackgroundAPITasks.Result result, int NoteID)
+        internal void DeleteNoteUIUpdate(BackgroundAPITasks.Result result, int NoteID)
         {
             if (result.NoNetwork)
             {
@@ -151,7 +151,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
 
             if (result.Success)
             {
-                m_NotesListadapter.DeleteNote(NoteID);
+                m_NotesListAdapter.DeleteNote(NoteID);
             }
             else
             {
@@ -159,7 +159,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
             }
         }
 
-        internal void AddnotesUIUpdate(IDResult result, NoteModel model)
+        internal void AddNotesUIUpdate(IDResult result, NoteModel model)
         {
             if (result.NoNetwork)
             {
@@ -171,8 +171,8 @@ namespace AndroidPrimeDeploy.ScreenActivities
             {
                 model.Id = result.Id;
                 //the notes were not loaded: the note is kept, refresh lists it
-                m_NotesListadapter?.AddNote(model);
-                nologgers.Visibility = ViewStates.Gone;
+                m_NotesListAdapter?.AddNote(model);
+                noNotesText.Visibility = ViewStates.Gone;
                 //hide keyboard to view notes 
                 InputMethodManager inputManager = (InputMethodManager)GetSystemService(Context.InputMethodService);
                 var currentfocusedView = FindViewById<EditText>(Resource.Id.AddNotesEdit);
@@ -184,7 +184,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
             }
         }
 
-        internal void GetLoggerupdate(NotesResult result)
+        internal void GetNotesUIUpdate(NotesResult result)
         {
             if (result.NoNetwork)
             {
@@ -201,18 +201,18 @@ namespace AndroidPrimeDeploy.ScreenActivities
 
                 if (result.Notes.Count == 0)
                 {
-                    nologgers.Visibility = ViewStates.Visible;
+                    noNotesText.Visibility = ViewStates.Visible;
                 }
                
 
                 m_NotesView = FindViewById<RecyclerView>(Resource.Id.noteslist);
                 
-                m_NotesListadapter = new NotesAdapter(this, result.Notes);
+                m_NotesListAdapter = new NotesAdapter(this, result.Notes);
                 m_NotesView.SetLayoutManager(new GridLayoutManager(this, 1));
                 
                 m_NotesView.SetItemAnimator(new DefaultItemAnimator());
                 
-                m_NotesView.SetAdapter(m_NotesListadapter);
+                m_NotesView.SetAdapter(m_NotesListAdapter);
             }
             else
             {

@@ -140,9 +140,9 @@ namespace AndroidPrimeDeploy.ScreenActivities
 
         private void DashboardBtn_Click(object sender, EventArgs e)
         {
-            Intent dymaListScreen = new Intent(this, typeof(DMAListActvity));
-            dymaListScreen.PutExtra("JustSurveyDMAs", false);
-            StartActivity(dymaListScreen);
+            Intent dmaListScreen = new Intent(this, typeof(DMAListActvity));
+            dmaListScreen.PutExtra("JustSurveyDMAs", false);
+            StartActivity(dmaListScreen);
         }
 
         private void PopulateDefaults()
@@ -150,14 +150,14 @@ namespace AndroidPrimeDeploy.ScreenActivities
             var StartTime = FindViewById<TextView>(Resource.Id.ConfigStartTime);
             var CommisionDelay = FindViewById<TextView>(Resource.Id.ConfigCommisionDelay);
             var Frequency = FindViewById<TextView>(Resource.Id.ConfigFrequency);
-            ISharedPreferences m_prefs = GetSharedPreferences("PrimeDeploy", 0);
-            bool Saved = m_prefs.GetBoolean("ConfigSaved", false);
+            ISharedPreferences prefs = GetSharedPreferences("PrimeDeploy", 0);
+            bool Saved = prefs.GetBoolean("ConfigSaved", false);
             if (Saved)
             {
-                StartHours = m_prefs.GetInt("StartHours", 2);
-                StartMinutes = m_prefs.GetInt("StartMinutes", 0);
-                TimeSyncFrequency = m_prefs.GetFloat("TimeSyncFrequency", 00.00f);
-                CommsDelay = m_prefs.GetInt("CommsDelay", 2);
+                StartHours = prefs.GetInt("StartHours", 2);
+                StartMinutes = prefs.GetInt("StartMinutes", 0);
+                TimeSyncFrequency = prefs.GetFloat("TimeSyncFrequency", 00.00f);
+                CommsDelay = prefs.GetInt("CommsDelay", 2);
             }
 
             string StartHourString = StartHours.ToString();
@@ -258,10 +258,10 @@ namespace AndroidPrimeDeploy.ScreenActivities
                 {
                     string DeviceToClear = Common.SelectedBluetoothDevice.Name;
                     Common.SelectedBluetoothDevice = null;
-                    ISharedPreferences m_prefs = GetSharedPreferences("PrimeDeploy", 0);
-                    ISharedPreferencesEditor m_editor = m_prefs.Edit();
-                    m_editor.PutString("BluetoothDeviceAddress", "");
-                    m_editor.Commit();
+                    ISharedPreferences prefs = GetSharedPreferences("PrimeDeploy", 0);
+                    ISharedPreferencesEditor editor = prefs.Edit();
+                    editor.PutString("BluetoothDeviceAddress", "");
+                    editor.Commit();
 
                     Common.ShowAlert("Device cleared", DeviceToClear + " will not be remembered for next time. You will need to choose a device to program the logger again", this);
 
@@ -289,9 +289,9 @@ namespace AndroidPrimeDeploy.ScreenActivities
         private void BackBtn_Click(object sender, EventArgs e)
         {
             //Back to DMA list
-            Intent dymaListScreen = new Intent(this, typeof(DMAListActvity));
-            dymaListScreen.PutExtra("JustSurveyDMAs", false);
-            StartActivity(dymaListScreen);
+            Intent dmaListScreen = new Intent(this, typeof(DMAListActvity));
+            dmaListScreen.PutExtra("JustSurveyDMAs", false);
+            StartActivity(dmaListScreen);
         }
 
         private void ProgramBtn_Click(object sender, EventArgs e)
@@ -461,13 +461,13 @@ namespace AndroidPrimeDeploy.ScreenActivities
 
         private void GetStoredBluetoothDeviceFromPhone()
         {
-            ISharedPreferences m_prefs = GetSharedPreferences("PrimeDeploy", 0);
-            string stored_adress = m_prefs.GetString("BluetoothDeviceAddress", "");
-            if (stored_adress != "")
+            ISharedPreferences prefs = GetSharedPreferences("PrimeDeploy", 0);
+            string stored_address = prefs.GetString("BluetoothDeviceAddress", "");
+            if (stored_address != "")
             {
                 //Go and grab this from the phone memory
                 //Once we have it, will automatically connect to this
-                Common.SelectedBluetoothDevice = BluetoothAdapter.DefaultAdapter.GetRemoteDevice(stored_adress);
+                Common.SelectedBluetoothDevice = BluetoothAdapter.DefaultAdapter.GetRemoteDevice(stored_address);
 
                 //Whats the device name beause its bound
                 if (Common.SelectedBluetoothDevice != null)
@@ -478,8 +478,8 @@ namespace AndroidPrimeDeploy.ScreenActivities
                     }
                     else
                     {
-                        string m_bluetoothDeviceName = m_prefs.GetString("BluetoothName", "");
-                        ResultTextView.Text = "Current selected device: " + m_bluetoothDeviceName;
+                        string bluetoothDeviceName = prefs.GetString("BluetoothName", "");
+                        ResultTextView.Text = "Current selected device: " + bluetoothDeviceName;
                     }
                 }
                 else

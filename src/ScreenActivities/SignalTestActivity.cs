@@ -32,7 +32,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
         LatLng m_positionStart = null;
 
         Marker SelectedMarker;
-        Button RunTestButton, ViewSignalButton, MakeUnavailablelButton, SetNewPointBtn, DeletePointBtn, MakeNotesBtn;
+        Button RunTestButton, ViewSignalButton, MakeUnavailableButton, SetNewPointBtn, DeletePointBtn, MakeNotesBtn;
         string TestLogger;
         List<Marker> Markers;
         bool AddNewTestPoint;
@@ -81,7 +81,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
         { 
             ViewSignalButton = FindViewById<Button>(Resource.Id.viewlastsignalbutton);
             RunTestButton = FindViewById<Button>(Resource.Id.runTestButton);
-            MakeUnavailablelButton = FindViewById<Button>(Resource.Id.makeUnavailableBtn);
+            MakeUnavailableButton = FindViewById<Button>(Resource.Id.makeUnavailableBtn);
             SetNewPointBtn = FindViewById<Button>(Resource.Id.setNewPointBtn);
             DeletePointBtn = FindViewById<Button>(Resource.Id.deletePointBtn);
             var RefreshButton = FindViewById<Button>(Resource.Id.RefreshButton);
@@ -94,7 +94,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
 
             ViewSignalButton.Click += ViewSignalButton_Click;
             RunTestButton.Click += RunTestButton_Click;
-            MakeUnavailablelButton.Click += MakeUnavailablelButton_Click;
+            MakeUnavailableButton.Click += MakeUnavailableButton_Click;
             SetNewPointBtn.Click += SetNewPointBtn_Click;
             DeletePointBtn.Click += DeletePointBtn_Click;
             RefreshButton.Click += RefreshButton_Click;
@@ -114,17 +114,17 @@ namespace AndroidPrimeDeploy.ScreenActivities
 
         private void M_map_MapClick(object sender, GoogleMap.MapClickEventArgs e)
         {          
-            LatLng Locaation;
+            LatLng location;
             if (AddNewTestPoint)
             {
-                Locaation = e.Point;
+                location = e.Point;
                 AddNewTestPoint = false;
                
                 var builder = new AlertDialog.Builder(this);
                 builder.SetTitle(Resource.String.Alert);
                 builder.SetMessage(Resource.String.AreSureNewPoint);
                 builder.SetPositiveButton(Resource.String.Yes, (senderAlert, args) => {
-                    SetNewTestPoint(Locaation);
+                    SetNewTestPoint(location);
                 });
                 builder.SetNegativeButton(Resource.String.No, (senderAlert, args) =>
                 {
@@ -139,18 +139,18 @@ namespace AndroidPrimeDeploy.ScreenActivities
 
         private void M_map_MarkerClick(object sender, GoogleMap.MarkerClickEventArgs e)
         {
-            SignalTestModel assedModel = m_AssetPoints.Find(p => p.Id == (int)e.Marker.Tag);
+            SignalTestModel assetModel = m_AssetPoints.Find(p => p.Id == (int)e.Marker.Tag);
 
             if (SelectedMarker != null && e.Marker.Tag == SelectedMarker.Tag)
             {
-                SetIconForMarker(SelectedMarker, assedModel.IconColor, assedModel.IsSignalTestNotSurvey, false, assedModel.Unavailable);
+                SetIconForMarker(SelectedMarker, assetModel.IconColor, assetModel.IsSignalTestNotSurvey, false, assetModel.Unavailable);
                 SelectedMarker = null;
 
                 ViewSignalButton.Visibility = ViewStates.Gone;
 
                 this.RunTestButton.Visibility = ViewStates.Gone;
 
-                this.MakeUnavailablelButton.Visibility = ViewStates.Gone;
+                this.MakeUnavailableButton.Visibility = ViewStates.Gone;
 
                 this.SetNewPointBtn.Visibility = ViewStates.Gone;
 
@@ -162,17 +162,17 @@ namespace AndroidPrimeDeploy.ScreenActivities
             }
             else
             {
-                SetMarkerAsSelected(e.Marker, assedModel);
+                SetMarkerAsSelected(e.Marker, assetModel);
             }               
         }
 
         private void SetNewPointBtn_Click(object sender, EventArgs e)
         {
-            SignalTestModel assedModel = m_AssetPoints.Find(p => p.Id == (int)SelectedMarker.Tag);
+            SignalTestModel assetModel = m_AssetPoints.Find(p => p.Id == (int)SelectedMarker.Tag);
 
             string message = "";
 
-            if (assedModel.IsSignalTestNotSurvey)
+            if (assetModel.IsSignalTestNotSurvey)
             {
                 message = Resources.GetString(Resource.String.SetSignalTestMsg);
             }
@@ -186,11 +186,11 @@ namespace AndroidPrimeDeploy.ScreenActivities
             AddNewTestPoint = true;
         }
 
-        private void MakeUnavailablelButton_Click(object sender, EventArgs e)
+        private void MakeUnavailableButton_Click(object sender, EventArgs e)
         {
-            SignalTestModel assedModel = m_AssetPoints.Find(p => p.Id == (int)SelectedMarker.Tag);
+            SignalTestModel assetModel = m_AssetPoints.Find(p => p.Id == (int)SelectedMarker.Tag);
 
-            if (assedModel.IconColor != Iconcolor.Black)
+            if (assetModel.IconColor != Iconcolor.Black)
             {
                 Common.ShowAlert(Resource.String.SetUnavailable, Resource.String.InprogressOrCompleteSignaltest, this);
                 return;
@@ -207,7 +207,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
                     TechnicianID = DMAManger.GetInstance().TechnicianID
                 };
 
-                new MakePointUnavailableTask(this, assedModel.IsSignalTestNotSurvey).Execute(request);
+                new MakePointUnavailableTask(this, assetModel.IsSignalTestNotSurvey).Execute(request);
             });
             builder.SetNegativeButton("No", (senderAlert, args) =>
             {
@@ -293,7 +293,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
             {
                 int assetid = (int)SelectedMarker.Tag;
 
-                var APIAssetNote = new APIUpdateAssetNote()
+                var assetNote = new APIUpdateAssetNote()
                 {
                     AssetID = assetid,
                     Notes = editText.Text,
@@ -301,7 +301,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
                     TechnicianID = DMAManger.GetInstance().TechnicianID
                 };
 
-                new UpdateTestPointNotesTask(this).Execute(APIAssetNote);                   
+                new UpdateTestPointNotesTask(this).Execute(assetNote);                   
             }
         }
 
@@ -414,13 +414,13 @@ namespace AndroidPrimeDeploy.ScreenActivities
             {
                 this.SetNewPointBtn.Visibility = ViewStates.Visible;
 
-                this.MakeUnavailablelButton.Visibility = ViewStates.Gone;
+                this.MakeUnavailableButton.Visibility = ViewStates.Gone;
             }
             else
             {
                 this.SetNewPointBtn.Visibility = ViewStates.Gone;
 
-                this.MakeUnavailablelButton.Visibility = ViewStates.Visible;
+                this.MakeUnavailableButton.Visibility = ViewStates.Visible;
             }
 
             this.DeletePointBtn.Visibility = ViewStates.Visible;
@@ -697,7 +697,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
             TextView gpsTextView = AssetDetailsDialog.FindViewById<TextView>(Resource.Id.GPSString);
             gpsTextView.Text = ("GPS: " + System.Math.Round(model.Latitude,3).ToString() + ", " + System.Math.Round(model.Longitude, 3).ToString());
 
-            TextView tesDateTxtView = AssetDetailsDialog.FindViewById<TextView>(Resource.Id.TestDetailsString);
+            TextView testDateTextView = AssetDetailsDialog.FindViewById<TextView>(Resource.Id.TestDetailsString);
             TextView notTestedTextView = AssetDetailsDialog.FindViewById<TextView>(Resource.Id.PendingString);
             TextView signalstrengthTextView = AssetDetailsDialog.FindViewById<TextView>(Resource.Id.SignalString);
             TextView notesTextView = AssetDetailsDialog.FindViewById<TextView>(Resource.Id.NotesAreaString);
@@ -707,13 +707,13 @@ namespace AndroidPrimeDeploy.ScreenActivities
 
             if(model.HasBeenTested)
             {
-                tesDateTxtView.Text = ("Tested on the " + model.TestDate + " by " + model.TechnicianName);
+                testDateTextView.Text = ("Tested on the " + model.TestDate + " by " + model.TechnicianName);
 
                 signalstrengthTextView.Text = ("Signal Strength:  " + model.SignalPercentage);
 
                 notTestedTextView.Visibility = ViewStates.Gone;
 
-                tesDateTxtView.Visibility = ViewStates.Visible;
+                testDateTextView.Visibility = ViewStates.Visible;
 
                 details.Visibility = ViewStates.Visible;
             }
@@ -736,7 +736,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
                 notTestedTextView.Visibility = ViewStates.Visible;
 
                 details.Visibility = ViewStates.Gone;
-                tesDateTxtView.Visibility = ViewStates.Gone;
+                testDateTextView.Visibility = ViewStates.Gone;
                 signalstrengthTextView.Visibility = ViewStates.Gone;
            }
         }

@@ -30,12 +30,12 @@ namespace AndroidPrimeDeploy.Services
 
             // Base64 Encode The Username And Password
             var plainTextBytes = System.Text.Encoding.UTF8.GetBytes(credentials);
-            string base64tring = System.Convert.ToBase64String(plainTextBytes, System.Base64FormattingOptions.None);
+            string base64String = System.Convert.ToBase64String(plainTextBytes, System.Base64FormattingOptions.None);
 
             // Create A Request That Carries The Credentials In Its Body, Not In Its Address
             WebRequest request = CreateWebRequest($"{URL}/login/", "POST");
             request.ContentType = "application/json";
-            byte[] postByteArray = new UTF8Encoding().GetBytes(JsonConvert.SerializeObject(new { data = base64tring }));
+            byte[] postByteArray = new UTF8Encoding().GetBytes(JsonConvert.SerializeObject(new { data = base64String }));
 
             try
             {
@@ -88,12 +88,12 @@ namespace AndroidPrimeDeploy.Services
         {
             // Base64 Encode The Username And Password
             var plainTextBytes = System.Text.Encoding.UTF8.GetBytes(credentials);
-            string base64tring = System.Convert.ToBase64String(plainTextBytes, System.Base64FormattingOptions.None);
+            string base64String = System.Convert.ToBase64String(plainTextBytes, System.Base64FormattingOptions.None);
 
             // Create A Request That Carries The Credentials In Its Body, Not In Its Address
             WebRequest request = CreateWebRequest($"{URL}/passwordresetandlogin/", "POST");
             request.ContentType = "application/json";
-            byte[] postByteArray = new UTF8Encoding().GetBytes(JsonConvert.SerializeObject(new { data = base64tring }));
+            byte[] postByteArray = new UTF8Encoding().GetBytes(JsonConvert.SerializeObject(new { data = base64String }));
 
             // Create The Return Result
             LoginResultModel loginResult = new LoginResultModel();
@@ -408,13 +408,13 @@ namespace AndroidPrimeDeploy.Services
                 Stream dataStream = response.GetResponseStream();
                 StreamReader reader = new StreamReader(dataStream);
                 string responseFromServer = reader.ReadToEnd();
-                List<DmaListItem> surveys = JsonConvert.DeserializeObject<List<DmaListItem>>(responseFromServer);
+                List<DmaListItem> dmas = JsonConvert.DeserializeObject<List<DmaListItem>>(responseFromServer);
 
                 // Clean Up The Streams And The Response
                 response.Close();
                 reader.Close();
 
-                return surveys;
+                return dmas;
             }
             catch (WebException ex)
             {
@@ -1225,13 +1225,13 @@ namespace AndroidPrimeDeploy.Services
                 Stream dataStream = response.GetResponseStream();
                 StreamReader reader = new StreamReader(dataStream);
                 string responseFromServer = reader.ReadToEnd();
-                AssetModel workSpace = JsonConvert.DeserializeObject<AssetModel>(responseFromServer);
+                AssetModel assetDetails = JsonConvert.DeserializeObject<AssetModel>(responseFromServer);
 
                 // Clean Up The Streams And The Response
                 response.Close();
                 reader.Close();
 
-                return workSpace;
+                return assetDetails;
             }
             catch (WebException ex)
             {

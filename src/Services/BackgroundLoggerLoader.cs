@@ -27,7 +27,7 @@ namespace AndroidPrimeDeploy.Services
             if (backgroundThread != null && backgroundThread.IsAlive)
                 return StartCommandResult.Sticky;
 
-            backgroundThread = new Thread(LoadUnassingedLoggers);
+            backgroundThread = new Thread(LoadUnassignedLoggers);
             backgroundThread.Start();
             return StartCommandResult.Sticky;
         }
@@ -38,12 +38,12 @@ namespace AndroidPrimeDeploy.Services
             base.OnDestroy();
         }
 
-        private void LoadUnassingedLoggers()
+        private void LoadUnassignedLoggers()
         {
             var sharedPreferences = this.GetSharedPreferences("PrimeDeploy", 0);
             var technicianIDString = sharedPreferences.GetString("TechnicianID", "");
 
-            UnassignedLoggerManager.GetInstance().LoadUnassignedloggers(Guid.Parse(technicianIDString));
+            UnassignedLoggerManager.GetInstance().LoadUnassignedLoggers(Guid.Parse(technicianIDString));
 
             Intent intent = new Intent("AndroidPrimeDeploy.LoadedLoggers");
             this.SendBroadcast(intent);

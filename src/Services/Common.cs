@@ -77,12 +77,12 @@ namespace AndroidPrimeDeploy.Services
 
                 if ((int)Build.VERSION.SdkInt >= 23 && activity.CheckSelfPermission(Android.Manifest.Permission.AccessFineLocation) != Android.Content.PM.Permission.Granted)
                 {
-                    string[] PERMISSIONS_STORAGE = {
+                    string[] PermissionsLocation = {
                         Android.Manifest.Permission.AccessCoarseLocation,
                         Android.Manifest.Permission.AccessFineLocation
                     };
 
-                    activity.RequestPermissions(PERMISSIONS_STORAGE, 0);
+                    activity.RequestPermissions(PermissionsLocation, 0);
                 }
 
 
