@@ -284,7 +284,7 @@ namespace AndroidPrimeDeploy
 
         private void ConnectGatt()
         {
-            BluetoothGatt gatt = Common.SelectedBluetoothDevice.ConnectGatt(this, false, _gattCallback);
+            Common.SelectedBluetoothDevice.ConnectGatt(this, false, _gattCallback);
             _gattCallback.SetListener(new Gattcallback.GattResultListener(this), m_StartHours, m_StartMinutes, m_CommDelay, m_Frequency);
         }
 
@@ -315,7 +315,7 @@ namespace AndroidPrimeDeploy
             }
 
             //Check all permissions are enabled for Location
-            if ((int)Build.VERSION.SdkInt >= 23)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
                 if (CheckSelfPermission(Android.Manifest.Permission.AccessFineLocation) == Permission.Denied)
                 {
@@ -391,7 +391,6 @@ namespace AndroidPrimeDeploy
             {
                 TextView commandProcessText = FindViewById<TextView>(Resource.Id.commandSentText_configactivity);
                 commandProcessText.Text = "";
-                TextView confirmationText = FindViewById<TextView>(Resource.Id.rsltTxt_configactivity);
                 resultHeaderText.Text = message;
                 resultHeaderText.SetTextColor(Color.ParseColor("#e74139"));
                 progressBar.Visibility = ViewStates.Gone;

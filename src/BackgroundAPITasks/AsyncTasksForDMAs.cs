@@ -89,7 +89,7 @@ namespace AndroidPrimeDeploy.BackgroundAPITasks
 
         protected override Result RunInBackground(params APIDMAName[] @params)
         {
-            m_DMA = (APIDMAName)@params[0];
+            m_DMA = @params[0];
             Result result = new Result();
             try
             {
@@ -122,7 +122,7 @@ namespace AndroidPrimeDeploy.BackgroundAPITasks
 
         protected override Result RunInBackground(params APIDMAStatus[] @params)
         {
-            m_DMA = (APIDMAStatus)@params[0];
+            m_DMA = @params[0];
             Result result = new Result();
             try
             {

@@ -28,8 +28,7 @@ namespace AndroidPrimeDeploy.BackgroundAPITasks
             NotesResult result = new NotesResult();
             try
             {
-                List<NoteModel> notes = APIService.GetLoggerNotes(@params[0]);
-                result.Notes = notes;
+                result.Notes = APIService.GetLoggerNotes(@params[0]);
             }
             catch (WebException ex)
             {

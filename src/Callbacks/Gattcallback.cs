@@ -3,7 +3,6 @@ using Android.Runtime;
 using Java.Util;
 using System;
 using System.Collections.Generic;
-using System.Text;
 using System.Threading;
 using System.Timers;
 using AndroidPrimeDeploy.DataModels;
@@ -15,7 +14,15 @@ namespace AndroidPrimeDeploy.Callbacks
         /// <summary>
         /// Add more here if more commands are required
         /// </summary>
-        private static readonly byte[] m_Commands = new byte[] { 9, 7, 1, 75, 78, 71, 73, 42, 42, 42, 42, 42, 42, 42, 42, 2, 25, 19, 58 };
+        private static readonly byte[] m_Commands = new byte[]
+        {
+            Constants.COM_COMMAND_KEEP_ALIVE, Constants.COM_COMMAND_SET_DATE_TIME, Constants.COM_COMMAND_LOGGER_INFO,
+            Constants.COM_COMMAND_USER_CONFIG_WRITE, Constants.COM_COMMAND_MODEM_CONFIG_WRITE, Constants.COM_COMMAND_HTTP_CONFIG_WRITE,
+            Constants.COM_COMMAND_TIME_SYNC_CONFIG_WRITE,
+            Constants.COM_COMMAND_SCRIPT_WRITE, Constants.COM_COMMAND_SCRIPT_WRITE, Constants.COM_COMMAND_SCRIPT_WRITE, Constants.COM_COMMAND_SCRIPT_WRITE,
+            Constants.COM_COMMAND_SCRIPT_WRITE, Constants.COM_COMMAND_SCRIPT_WRITE, Constants.COM_COMMAND_SCRIPT_WRITE, Constants.COM_COMMAND_SCRIPT_WRITE,
+            Constants.COM_COMMAND_DIAGNOSTICS, Constants.COM_COMMAND_SET_RUN, Constants.COM_COMMAND_SET_LOCATION, Constants.COM_COMMAND_SET_COMMISSIONING_TIME
+        };
 
         public class GattResultListener : IGattCallbackListener {
             private readonly Android.Content.Context m_context;
@@ -300,10 +307,7 @@ namespace AndroidPrimeDeploy.Callbacks
 
         private string PopulateLoggerInfo(byte[] LoggerInfoArray)
         {
-            string LoggerInfo = "";
-            var num1 = LoggerInfoArray[1];
-            var num2 = LoggerInfoArray[2];
-            LoggerInfo = "Version = " + num1.ToString() + "." + num2.ToString() + "\r\n";
+            string LoggerInfo = "Version = " + LoggerInfoArray[1].ToString() + "." + LoggerInfoArray[2].ToString() + "\r\n";
             if (LoggerInfoArray[4] == 2)
             {
                 switch (LoggerInfoArray[3])
@@ -339,54 +343,51 @@ namespace AndroidPrimeDeploy.Callbacks
 
         private void WriteData(BluetoothGatt gatt)
         {
-            var e = CommandBuilder.FileCommand.None;
+            var fileCommand = CommandBuilder.FileCommand.None;
             try
             {
                 var service = gatt.GetService(Constants.SERVICE_UUID);
                 var indicationCharacteristic = service.GetCharacteristic(Constants.DATA_CHARACTERISTIC);
                 gatt.SetCharacteristicNotification(indicationCharacteristic, true);
-                var mCD = m_modelData;
 
                
 
                 if(index == 7)
                 {
-                    e = CommandBuilder.FileCommand.PreReg;
+                    fileCommand = CommandBuilder.FileCommand.PreReg;
              
                 }
                 else if(index == 8)
                 {
-                    e = CommandBuilder.FileCommand.Emptypacket0;
+                    fileCommand = CommandBuilder.FileCommand.Emptypacket0;
                 }
                 else if (index == 9)
                 {
-                    e = CommandBuilder.FileCommand.PostReg;
+                    fileCommand = CommandBuilder.FileCommand.PostReg;
                 }
                 else if (index == 10)
                 {
-                    e = CommandBuilder.FileCommand.EmptyPacket1;
+                    fileCommand = CommandBuilder.FileCommand.EmptyPacket1;
                 }
                 else if (index == 11)
                 {
-                    e = CommandBuilder.FileCommand.Shutdown;
+                    fileCommand = CommandBuilder.FileCommand.Shutdown;
                 }
                 else if (index == 12)
                 {
-                    e = CommandBuilder.FileCommand.EmptyPacket2;
+                    fileCommand = CommandBuilder.FileCommand.EmptyPacket2;
                 }
                 else if (index == 13)
                 {
-                    e = CommandBuilder.FileCommand.CarriageReturn;
+                    fileCommand = CommandBuilder.FileCommand.CarriageReturn;
                 }
                 else if (index == 14)
                 {
-                    e = CommandBuilder.FileCommand.EmptyPacket3;
+                    fileCommand = CommandBuilder.FileCommand.EmptyPacket3;
                 }
 
 
-                bool b = false;
-
-                if (m_CurrentCommand == 75)
+                if (m_CurrentCommand == Constants.COM_COMMAND_USER_CONFIG_WRITE)
                 {
                     if (CurrentLoggerType == LoggerType.none)
                     {
@@ -394,13 +395,9 @@ namespace AndroidPrimeDeploy.Callbacks
                         HandleConnectionStates(gatt);
                         return;
                     }
-                    if (CurrentLoggerType == LoggerType.phocus)
-                    {
-                        b = true;
-                    }
                 }
 
-                var command = CommandBuilder.BuildUpCommand(m_CurrentCommand, mCD, e, CurrentLoggerType);
+                var command = CommandBuilder.BuildUpCommand(m_CurrentCommand, m_modelData, fileCommand, CurrentLoggerType);
                 m_resultListener.MessageView("Sending " + Constants.GetCommandText(m_CurrentCommand));
                 indicationCharacteristic.SetValue(command);
                
@@ -480,7 +477,6 @@ namespace AndroidPrimeDeploy.Callbacks
             try
             {
                 System.Console.WriteLine("recieved characteristic changed event");
-                var value = characteristic.GetValue();
                 System.Console.WriteLine(characteristic.GetValue()[0]);
                 System.Console.WriteLine(m_connectionState);
                 if(m_connectionState == ConnectionState.AwaitingResponse)
@@ -488,15 +484,14 @@ namespace AndroidPrimeDeploy.Callbacks
                     var data = characteristic.GetValue();
                     System.Console.WriteLine(characteristic.GetValue()[0]);
 
-                    byte extractBit = 128;
                     byte command = m_Commands[index];
                     var responseBytes = characteristic.GetValue()[0];
                     System.Console.WriteLine(responseBytes);
-                    byte target = (byte)(command | extractBit);
+                    byte target = (byte)(command | Constants.RECEIVEDBYTE);
 
                     if (target == responseBytes)
                     {
-                        if(command == 1)
+                        if(command == Constants.COM_COMMAND_LOGGER_INFO)
                         {
                             var num1 = data[3];
                             var num2 = data[4];
@@ -522,7 +517,7 @@ namespace AndroidPrimeDeploy.Callbacks
                             LoggerInfoArray = data;
                         }
 
-                        if(command == 9)
+                        if(command == Constants.COM_COMMAND_KEEP_ALIVE)
                         {
                             serialnumber = data[3].ToString("X2") + data[2].ToString("X2") + data[1].ToString("X2");
                         }
@@ -577,7 +572,6 @@ namespace AndroidPrimeDeploy.Callbacks
         public override void OnCharacteristicWrite(BluetoothGatt gatt, BluetoothGattCharacteristic characteristic, [GeneratedEnum] GattStatus status)
         {
             var data = characteristic.GetValue();
-            var text = Encoding.ASCII.GetString(data);
 
             if  (m_connectionState == ConnectionState.WriteToPeripheralCredits)
             {

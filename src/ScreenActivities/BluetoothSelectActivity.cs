@@ -68,7 +68,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
 
         void SetupLocationPermissions()
         {     
-            if ((int)Build.VERSION.SdkInt >= 23)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
                 if (CheckSelfPermission(Android.Manifest.Permission.AccessFineLocation) != Android.Content.PM.Permission.Granted)
                 {
@@ -185,7 +185,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
 
                 Common.SelectedBluetoothDevice = device;
 
-                var sharedPreferences = this.GetSharedPreferences("PrimeDeploy", 0);
+                var sharedPreferences = this.GetSharedPreferences("PrimeDeploy", FileCreationMode.Private);
                 var editor = sharedPreferences.Edit();
                 editor.PutString("BluetoothDeviceAddress", device.Address);
                 editor.PutString("BluetoothName", device.Name);

@@ -205,11 +205,9 @@ namespace AndroidPrimeDeploy.ScreenActivities
                     UnassignedLoggerListView.Visibility = ViewStates.Visible;
                 }
 
-                UnassignedLoggersAdapter adapter;
-                adapter = m_LoggerAdapter;
-                adapter.Filter("" + e.Text);
+                m_LoggerAdapter.Filter("" + e.Text);
 
-                if (adapter.Count == 1)
+                if (m_LoggerAdapter.Count == 1)
                 {
                     this.UnassignedLoggerListView.LayoutParameters.Height = PixelsToDp(50);
                     return;
@@ -255,7 +253,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
             List<DisplayLogger> loggers = UnassignedLoggerManager.GetInstance().AvailableLoggersToDeploy;
             loggers = loggers.OrderBy(p => p.Name).ToList();
 
-            UnassignedLoggerListView = (ListView)FindViewById<ListView>(Resource.Id.loggerlist);
+            UnassignedLoggerListView = FindViewById<ListView>(Resource.Id.loggerlist);
 
             m_LoggerAdapter = new UnassignedLoggersAdapter(this, loggers);
             UnassignedLoggerListView.Adapter = m_LoggerAdapter;
@@ -372,7 +370,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
 
         internal void AddSerialsToDMA()
         {
-            EditText inputtext = (EditText)this.FindViewById<EditText>(Resource.Id.logserialnum);
+            EditText inputtext = this.FindViewById<EditText>(Resource.Id.logserialnum);
             string serial = inputtext.Text;
 
             if ((serial != null) && (serial != ""))
@@ -502,7 +500,6 @@ namespace AndroidPrimeDeploy.ScreenActivities
         {
             EditText editText;
             SparseArray items = detections.DetectedItems;
-            List<string> ls = new List<string>();
 
             if (items.Size() != 0)
             {
@@ -519,7 +516,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
 
                         if (Passed && serial > 100000)
                         {
-                            stringBuilder.Append(((TextBlock)items.ValueAt(i)).Value);
+                            stringBuilder.Append(text);
                             editText.Text = stringBuilder.ToString();
 
                             cameraSource.TakePicture(null, null);
@@ -551,7 +548,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
 
                 RemoveSelectedLoggers();
 
-                EditText inputtext = (EditText)FindViewById<EditText>(Resource.Id.logserialnum);
+                EditText inputtext = FindViewById<EditText>(Resource.Id.logserialnum);
                 inputtext.Text = "";
 
                 this.ActionBar.Subtitle = "Number of loggers: " + m_serialsAdapter.Count;
@@ -596,7 +593,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
                 Common.ShowNoNetworkAlertMessage(this, false);
                 return;
             }
-            EditText inputtext = (EditText)FindViewById<EditText>(Resource.Id.logserialnum);
+            EditText inputtext = FindViewById<EditText>(Resource.Id.logserialnum);
             string loggerSerial = inputtext.Text;
 
             if (result.logger != null)
@@ -632,7 +629,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
                 Common.ShowAlert("Failed to load loggers", "Something went wrong while trying to load loggers. Check if the technician has the correct DMA assigned", this);
                 return;
             }
-            listView = (ListView)FindViewById<ListView>(Resource.Id.loggerlistname);
+            listView = FindViewById<ListView>(Resource.Id.loggerlistname);
             listView.ChoiceMode = ChoiceMode.Single;
 
             if (dma.Loggers.Count > 0)
@@ -673,7 +670,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
             {
                 if (!logger.Assigned)
                 {
-                    string Serial = ((EditText)FindViewById<EditText>(Resource.Id.logserialnum)).Text;
+                    string Serial = FindViewById<EditText>(Resource.Id.logserialnum).Text;
                     APISerialDMA loggersToAdd = new APISerialDMA(m_DMAID, Serial, DMAManger.GetInstance().TechnicianID, DMAManger.GetInstance().UserID);
 
                     this.foundLogger = logger;

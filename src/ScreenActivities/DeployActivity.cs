@@ -512,7 +512,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
                 PowerRequirement = Power.NoRequirement
             };
 
-            if ((int)Build.VERSION.SdkInt >= 23)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
                 if (CheckSelfPermission(Android.Manifest.Permission.AccessFineLocation) != Permission.Granted)
                 {
@@ -588,7 +588,6 @@ namespace AndroidPrimeDeploy.ScreenActivities
         {
             DraggedTextView = (TextView)sender;
             DraggedTextView.SetHighlightColor(Android.Graphics.Color.WhiteSmoke);
-            ClipData.Item item = new ClipData.Item(DraggedTextView.Text);
             ClipData data = ClipData.NewPlainText(DraggedTextView.Text, "dragging");
             View.DragShadowBuilder shadowBuilder = new View.DragShadowBuilder(DraggedTextView);
             shadowBuilder.View.SetBackgroundColor(Android.Graphics.Color.PeachPuff);
@@ -604,7 +603,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
             // Take a picture
 
 
-            if ((int)Build.VERSION.SdkInt >= 23)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
                 if (CheckSelfPermission(Android.Manifest.Permission.Camera) == Permission.Denied)
                 {
@@ -856,7 +855,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
                     tView.SetTextColor(Color.ParseColor("#f6f0e1"));
                     tView.SetHighlightColor(Android.Graphics.Color.Transparent);
                     DraggableLoggerLayout.AddView(tView);
-                    if ((int)Build.VERSION.SdkInt >= 23)
+                    if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
                     {
                         tView.DefaultFocusHighlightEnabled = false;
                     }
@@ -888,7 +887,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
             }
             SupportActionBar.Subtitle = "Total loggers : " + Loggers.Count.ToString();
 
-            if ((int)Build.VERSION.SdkInt >= 23)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
                 if (CheckSelfPermission(Android.Manifest.Permission.AccessFineLocation) != Permission.Granted)
                 {

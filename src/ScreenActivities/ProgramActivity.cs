@@ -150,7 +150,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
             var StartTime = FindViewById<TextView>(Resource.Id.ConfigStartTime);
             var CommisionDelay = FindViewById<TextView>(Resource.Id.ConfigCommisionDelay);
             var Frequency = FindViewById<TextView>(Resource.Id.ConfigFrequency);
-            ISharedPreferences prefs = GetSharedPreferences("PrimeDeploy", 0);
+            ISharedPreferences prefs = GetSharedPreferences("PrimeDeploy", FileCreationMode.Private);
             bool Saved = prefs.GetBoolean("ConfigSaved", false);
             if (Saved)
             {
@@ -258,7 +258,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
                 {
                     string DeviceToClear = Common.SelectedBluetoothDevice.Name;
                     Common.SelectedBluetoothDevice = null;
-                    ISharedPreferences prefs = GetSharedPreferences("PrimeDeploy", 0);
+                    ISharedPreferences prefs = GetSharedPreferences("PrimeDeploy", FileCreationMode.Private);
                     ISharedPreferencesEditor editor = prefs.Edit();
                     editor.PutString("BluetoothDeviceAddress", "");
                     editor.Commit();
@@ -461,7 +461,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
 
         private void GetStoredBluetoothDeviceFromPhone()
         {
-            ISharedPreferences prefs = GetSharedPreferences("PrimeDeploy", 0);
+            ISharedPreferences prefs = GetSharedPreferences("PrimeDeploy", FileCreationMode.Private);
             string stored_address = prefs.GetString("BluetoothDeviceAddress", "");
             if (stored_address != "")
             {
@@ -530,7 +530,7 @@ namespace AndroidPrimeDeploy.ScreenActivities
 
             }
 
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 23)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
                 if (CheckSelfPermission(Android.Manifest.Permission.AccessFineLocation) != Android.Content.PM.Permission.Granted)
                 {

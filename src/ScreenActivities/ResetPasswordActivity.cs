@@ -174,9 +174,9 @@ namespace AndroidPrimeDeploy.ScreenActivities
 
         private void SubscribeToNotifications(Guid TechnicianID)
         {
-            var topicQuery = FirebaseMessaging.Instance.SubscribeToTopic(TechnicianID.ToString() + "-deploy");
+            FirebaseMessaging.Instance.SubscribeToTopic(TechnicianID.ToString() + "-deploy");
 
-            var topicQuery2 = FirebaseMessaging.Instance.SubscribeToTopic(TechnicianID.ToString() + "-signaltest");
+            FirebaseMessaging.Instance.SubscribeToTopic(TechnicianID.ToString() + "-signaltest");
         }
 
         private void UnsubscribeNotifications()
@@ -185,8 +185,8 @@ namespace AndroidPrimeDeploy.ScreenActivities
             string CurrentTechnician = Prefs.GetString("TechnicianID", "");
             if (CurrentTechnician != "")
             {
-                var topicQuery = FirebaseMessaging.Instance.UnsubscribeFromTopic(CurrentTechnician + "-deploy");
-                var topicQuery2 = FirebaseMessaging.Instance.UnsubscribeFromTopic(CurrentTechnician + "-signaltest");
+                FirebaseMessaging.Instance.UnsubscribeFromTopic(CurrentTechnician + "-deploy");
+                FirebaseMessaging.Instance.UnsubscribeFromTopic(CurrentTechnician + "-signaltest");
             }
         }
     }

@@ -5,7 +5,6 @@ using Android.Gms.Maps.Model;
 using Android.Gms.Maps;
 using Android.Support.V4.View;
 using Android.Graphics;
-using Android.Graphics.Drawables;
 using Android.Views;
 using Android.Widget;
 using AndroidPrimeDeploy.BackgroundAPITasks;
@@ -55,8 +54,6 @@ namespace AndroidPrimeDeploy.ScreenActivities
 
             MapFragment mapFragment = (MapFragment)this.FragmentManager.FindFragmentById(Resource.Id.map);
             mapFragment.GetMapAsync(this);
-
-            ColorDrawable colorDrawable = new ColorDrawable(Color.ParseColor("#00243b"));
 
             TestLogger = "not set";
 

@@ -40,7 +40,7 @@ namespace AndroidPrimeDeploy.Services
 
         private void LoadUnassignedLoggers()
         {
-            var sharedPreferences = this.GetSharedPreferences("PrimeDeploy", 0);
+            var sharedPreferences = this.GetSharedPreferences("PrimeDeploy", FileCreationMode.Private);
             var technicianIDString = sharedPreferences.GetString("TechnicianID", "");
 
             UnassignedLoggerManager.GetInstance().LoadUnassignedLoggers(Guid.Parse(technicianIDString));

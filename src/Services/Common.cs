@@ -44,7 +44,7 @@ namespace AndroidPrimeDeploy.Services
 
         public static void ShowApp7Alert(string title, string message, Context context)
         {
-            var alert = new AlertDialog.Builder(context, 2131427390);
+            var alert = new AlertDialog.Builder(context, Resource.Style.AppCompatAlertDialogStyle);
             alert.SetTitle(title);
             alert.SetMessage(message);
             alert.SetPositiveButton("Ok", (senderAlert, args) =>
@@ -75,7 +75,7 @@ namespace AndroidPrimeDeploy.Services
             {
                 LocationManager locManager = (LocationManager)activity.GetSystemService(Context.LocationService);
 
-                if ((int)Build.VERSION.SdkInt >= 23 && activity.CheckSelfPermission(Android.Manifest.Permission.AccessFineLocation) != Android.Content.PM.Permission.Granted)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.M && activity.CheckSelfPermission(Android.Manifest.Permission.AccessFineLocation) != Android.Content.PM.Permission.Granted)
                 {
                     string[] PermissionsLocation = {
                         Android.Manifest.Permission.AccessCoarseLocation,
@@ -104,12 +104,7 @@ namespace AndroidPrimeDeploy.Services
 
                 if (locationQuery != null)
                 {
-                    var Longitude = locationQuery.Longitude;
-                    var Latitude = locationQuery.Latitude;
-
-                    var currentPosition = new LatLng(Latitude, Longitude);
-
-                    return currentPosition;
+                    return new LatLng(locationQuery.Latitude, locationQuery.Longitude);
                 }
                 else return new LatLng(0, 0);
             }
@@ -123,7 +118,7 @@ namespace AndroidPrimeDeploy.Services
         {
             FirebaseMessaging.Instance.UnsubscribeFromTopic(DMAManger.GetInstance().TechnicianID + "-" + "deploy");
             FirebaseMessaging.Instance.UnsubscribeFromTopic(DMAManger.GetInstance().TechnicianID + "-" + "signaltest");
-            var sharedPreferences = context.GetSharedPreferences("PrimeDeploy", 0);
+            var sharedPreferences = context.GetSharedPreferences("PrimeDeploy", FileCreationMode.Private);
             var editor = sharedPreferences.Edit();
             editor.PutBoolean("LoggedIn", false);
             editor.Remove("TechnicianID");

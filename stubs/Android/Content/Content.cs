@@ -217,13 +217,6 @@ namespace Android.Content
         {
             return new ClipData(label, text);
         }
-
-        public class Item : Java.Lang.Object
-        {
-            public Item(string text)
-            {
-            }
-        }
     }
 
     public class ContentResolver : Java.Lang.Object
